@@ -1,0 +1,32 @@
+using System.Windows;
+using System.Windows.Controls;
+using Welnevel.Ted.Editor.Widgets.MapObjectDetails;
+using Welnevel.Ted.Editor.Widgets.Settings;
+
+namespace Welnevel.Ted.Editor
+{
+    internal class MainWindowDialogServiceViewSelector : DataTemplateSelector
+    {
+        public DataTemplate SettingsTemplate { get; set; }
+        public DataTemplate AboutTemplate { get; set; }
+        
+
+        /// <summary>
+        /// A null view model selects the About template and a SettingsViewModel selects the
+        /// Settings one. Any other type gets null.
+        /// </summary>
+        public override DataTemplate SelectTemplate(object customSymbolViewModel, DependencyObject container)
+        {
+            if (customSymbolViewModel == null)
+            {
+                return AboutTemplate;
+            }
+            else if (customSymbolViewModel is SettingsViewModel)
+            {
+                return SettingsTemplate;
+            }
+
+            return null;
+        }
+    }
+}
