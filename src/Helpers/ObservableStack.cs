@@ -69,7 +69,7 @@ namespace Welnevel.Ted.Editor.Helpers
         /// </summary>
         public T Pop() {
             T popped = Peek();
-            _stack.Remove(popped);
+            _stack.RemoveAt(_stack.Count - 1);
 
             return popped;
         }
