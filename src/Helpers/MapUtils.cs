@@ -1,4 +1,5 @@
 using ESRI.ArcGIS.Client.Geometry;
+using Geometry = ESRI.ArcGIS.Client.Geometry.Geometry;
 using ESRI.ArcGIS.Client.Symbols;
 using Welnevel.Ted.Editor.Managers.Projects;
 using System;

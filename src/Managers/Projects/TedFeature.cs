@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Media;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
+using Geometry = ESRI.ArcGIS.Client.Geometry.Geometry;
 using ESRI.ArcGIS.Client.Graphics;
 using ESRI.ArcGIS.Client.Symbols;
 using System.Collections.Generic;

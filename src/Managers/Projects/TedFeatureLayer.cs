@@ -12,6 +12,7 @@ using Welnevel.Ted.Model.Enums;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.FeatureService;
 using ESRI.ArcGIS.Client.Geometry;
+using Geometry = ESRI.ArcGIS.Client.Geometry.Geometry;
 using ESRI.ArcGIS.Client.Local;
 using ESRI.ArcGIS.Client.Symbols;
 using ESRI.ArcGIS.Client.Tasks;

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
+using PointCollection = ESRI.ArcGIS.Client.Geometry.PointCollection;
 using ESRI.ArcGIS.Client.Symbols;
 using Welnevel.Ted.Editor.Helpers;
 using Welnevel.Ted.Editor.Widgets.MapWindow;

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using ESRI.ArcGIS.Client.Geometry;
-using ESRI.ArcGIS.Client.Map;
+using static ESRI.ArcGIS.Client.Map;
 using NLog;
 using Welnevel.Ted.Editor.Assets;
 using Welnevel.Ted.Editor.Managers.Projects;

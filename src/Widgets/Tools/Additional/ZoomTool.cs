@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
-using ESRI.ArcGIS.Client.Map;
+using static ESRI.ArcGIS.Client.Map;
 using ESRI.ArcGIS.Client.Symbols;
 using System.Threading.Tasks;
 using DevExpress.Mvvm;

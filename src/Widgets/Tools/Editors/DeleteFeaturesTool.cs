@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using DevExpress.Mvvm;
 using ESRI.ArcGIS.Client.Geometry;
-using ESRI.ArcGIS.Client.Map;
+using MouseEventArgs = ESRI.ArcGIS.Client.Map.MouseEventArgs;
 using Welnevel.Ted.Editor.Assets;
 using Welnevel.Ted.Editor.Helpers;
 using Welnevel.Ted.Editor.Managers.Projects;

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using DevExpress.Mvvm;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
+using Geometry = ESRI.ArcGIS.Client.Geometry.Geometry;
 using ESRI.ArcGIS.Client.Symbols;
 using WELNEVEL.Commons.FontIcons;
 using Welnevel.Ted.Editor.Assets;

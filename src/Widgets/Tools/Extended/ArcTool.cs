@@ -7,7 +7,7 @@ using System.Windows.Media;
 using DevExpress.Mvvm;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
-using ESRI.ArcGIS.Client.Map;
+using static ESRI.ArcGIS.Client.Map;
 using ESRI.ArcGIS.Client.Symbols;
 using Welnevel.Ted.Editor.Assets;
 using Welnevel.Ted.Editor.Helpers;

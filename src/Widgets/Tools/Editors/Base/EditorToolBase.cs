@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
-using ESRI.ArcGIS.Client.Map;
+using MouseEventArgs = ESRI.ArcGIS.Client.Map.MouseEventArgs;
 using DevExpress.Xpf.Editors.Helpers;
 using WELNEVEL.Commons.FontIcons;
 using Welnevel.Ted.Editor.Managers.Projects;
