@@ -1,0 +1,48 @@
+using DevExpress.Data.Filtering;
+using Welnevel.Ted.Editor.Helpers;
+using Xunit;
+
+namespace Welnevel.Ted.Editor.Tests.Helpers
+{
+    public class CriteriaExtensionsTests
+    {
+        private static readonly OperandProperty Selected = new OperandProperty("IsSelected");
+        private static readonly OperandProperty Code = new OperandProperty("Code");
+
+        [Fact]
+        public void RemoveCriteriaByFieldName_DropsEveryConditionOnTheFieldAndKeepsTheRest()
+        {
+            var name = new BinaryOperator("Name", "n");
+            var filter = new GroupOperator(GroupOperatorType.And, new CriteriaOperator[]
+            {
+                new BinaryOperator("IsSelected", true),
+                new UnaryOperator(UnaryOperatorType.Not, new BinaryOperator(Code, Selected, BinaryOperatorType.Equal)),
+                new FunctionOperator(FunctionOperatorType.Contains, Selected, new OperandValue("a")),
+                new BetweenOperator(Selected, new OperandValue(1), new OperandValue(2)),
+                new InOperator(Selected, new[] { new OperandValue(1) }),
+                new InOperator(Code, new CriteriaOperator[] { Selected, new OperandValue("x") }),
+                name,
+            });
+
+            var result = filter.RemoveCriteriaByFieldName("IsSelected");
+
+            var expected = new GroupOperator(GroupOperatorType.And, new CriteriaOperator[] { new InOperator(Code, new[] { new OperandValue("x") }), name });
+            Assert.Equal(expected, result);
+            Assert.NotEqual(new GroupOperator(GroupOperatorType.And, new CriteriaOperator[] { name, new InOperator(Code, new[] { new OperandValue("x") }) }), result);
+            Assert.Null(filter.RemoveCriteriaByFieldName(""));
+        }
+
+        [Fact]
+        public void FilterStrippedOfItsOnlyFieldsAddsNothingWhenAConditionJoinsIt()
+        {
+            var selectedOnly = new BinaryOperator("IsSelected", true);
+            var nonDeletedOnly = new BinaryOperator("IsDeleted", false);
+
+            var stripped = (selectedOnly & nonDeletedOnly).RemoveCriteriaByFieldName("IsSelected").RemoveCriteriaByFieldName("IsDeleted");
+
+            Assert.Equal(new GroupOperator(GroupOperatorType.And, new CriteriaOperator[0]), stripped);
+            Assert.Equal(selectedOnly, stripped & selectedOnly);
+            Assert.Equal(selectedOnly & nonDeletedOnly, stripped & selectedOnly & nonDeletedOnly);
+        }
+    }
+}
