@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using DevExpress.Mvvm;
-using Welnevel.Commons.FontIcons;
+using WELNEVEL.Commons.FontIcons;
 using Image = System.Windows.Controls.Image;
 
 namespace Welnevel.Ted.Editor.Ribbon

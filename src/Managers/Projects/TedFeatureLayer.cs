@@ -1091,7 +1091,7 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 		{
 			switch (geometryType)
 			{
-				// MultiPoint is not listed, so a multipoint layer accepts no custom symbol.
+				// MultiPoint shares the value of Text, so a multipoint layer takes a font symbol.
 				case GeometryTypeEnum.Point:
 					return symbol is CustomMarkerSymbol;
 				case GeometryTypeEnum.Line:

@@ -77,7 +77,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations.Base
             // The cast in the second filter throws if an editable polygonize input layer is not a
             // TedFeatureLayer.
             return CurrentProject.TocLayers.Where(x => x.CanBeEditable && x.IsPolygonizeInput && !x.InitializationFailed)
-              .Where(x => ((TedFeatureLayer)x.TedLayer).GeometryType == GeometryTypeEnum.Polygon);
+              .Where(x => ((TedFeatureLayer)x.TedLayer).GeometryType == GeometryTypeEnum.Line);
         }
 
         private void ShowValidationFinishedMessage(int errorsCount)

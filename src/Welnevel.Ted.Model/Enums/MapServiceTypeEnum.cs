@@ -1,0 +1,10 @@
+namespace Welnevel.Ted.Model.Enums
+{
+    public enum MapServiceTypeEnum
+    {
+        NotTested,
+        Dynamic,
+        Tiled,
+        Feature
+    }
+}
