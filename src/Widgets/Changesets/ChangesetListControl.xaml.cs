@@ -20,8 +20,8 @@ namespace Welnevel.Ted.Editor.Widgets.Changesets
         /// </summary>
         private void GridControl_OnCustomColumnSort(object sender, CustomColumnSortEventArgs e)
         {
-            var row1 = (ChangesetModel) ((DataControlBase) e.Source).GetRow(e.ListSourceRowIndex1);
-            var row2 = (ChangesetModel) ((DataControlBase) e.Source).GetRow(e.ListSourceRowIndex2);            
+            var row1 = (ChangesetModel) ((DataControlBase) e.Source).GetRowByListIndex(e.ListSourceRowIndex1);
+            var row2 = (ChangesetModel) ((DataControlBase) e.Source).GetRowByListIndex(e.ListSourceRowIndex2);            
 
             if (e.Column.FieldName == nameof(ChangesetModel.ChangesetCaption))
             {
