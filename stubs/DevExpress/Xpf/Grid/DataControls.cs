@@ -278,8 +278,7 @@ namespace DevExpress.Xpf.Grid
                 foreach (object item in items)
                 {
                     var node = new TreeListNode(item, parent, OnNodeExpanded);
-                    bool fits = Fits(item, evaluators);
-                    if (view != null && !view.RaiseCustomNodeFilter(node, fits) || view == null && !fits)
+                    if (!(view?.RaiseCustomNodeFilter(node, () => Fits(item, evaluators)) ?? Fits(item, evaluators)))
                         continue;
                     if (!string.IsNullOrEmpty(expandField))
                     {

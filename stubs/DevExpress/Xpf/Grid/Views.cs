@@ -159,14 +159,15 @@ namespace DevExpress.Xpf.Grid
         public string ExpandStateFieldName { get => _expandStateFieldName; set { _expandStateFieldName = value; DataControl?.RefreshData(); } }
         public bool AutoExpandAllNodes { get => _autoExpandAllNodes; set { _autoExpandAllNodes = value; DataControl?.RefreshData(); } }
 
-        /// <summary>Raised for each node while the rows are built; a handled event decides the node's visibility.</summary>
+        /// <summary>Raised for each node while the rows are built; a handled event decides the node's
+        /// visibility, else FilterCriteria does.</summary>
         public event EventHandler<TreeListNodeFilterEventArgs> CustomNodeFilter;
 
-        internal bool RaiseCustomNodeFilter(TreeListNode node, bool fits)
+        internal bool RaiseCustomNodeFilter(TreeListNode node, Func<bool> fits)
         {
-            var e = new TreeListNodeFilterEventArgs(node) { Visible = fits };
+            var e = new TreeListNodeFilterEventArgs(node) { Visible = true };
             CustomNodeFilter?.Invoke(this, e);
-            return e.Handled ? e.Visible : fits;
+            return e.Handled ? e.Visible : fits();
         }
 
         internal IEnumerable ChildrenOf(object item) =>
