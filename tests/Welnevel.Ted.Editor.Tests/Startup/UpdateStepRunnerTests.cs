@@ -17,6 +17,7 @@ namespace Welnevel.Ted.Editor.Tests.Startup
     /// scanned without WPF, so this test assembly stands as the entry assembly, with the runner as
     /// its start-up task and steps of its own.
     /// </summary>
+    [Collection(UserAppDataCollection.Name)]
     public class UpdateStepRunnerTests
     {
         private static readonly Version Running = typeof(UpdateStepRunner).Assembly.GetName().Version;
