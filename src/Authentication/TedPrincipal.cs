@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Principal;
+
+namespace Welnevel.Ted.Editor.Authentication
+{
+    /// <summary>
+    /// The logged-in user, set as Thread.CurrentPrincipal; its identity carries the user's
+    /// database id and full name.
+    /// </summary>
+    public class TedPrincipal : IPrincipal
+    {
+        private readonly ISet<string> _roles;
+
+        public TedPrincipal(TedIdentity identity, IEnumerable<string> roles)
+        {
+            Identity = identity;
+            _roles = new HashSet<string>(roles ?? new string[0], StringComparer.OrdinalIgnoreCase);
+        }
+
+        public TedIdentity Identity { get; private set; }
+
+        IIdentity IPrincipal.Identity => Identity;
+
+        public bool IsInRole(string role)
+        {
+            return _roles.Contains(role);
+        }
+    }
+
+    public class TedIdentity : IIdentity
+    {
+        public TedIdentity(string name, int? userId, string fullName)
+        {
+            Name = name;
+            UserId = userId;
+            FullName = fullName;
+        }
+
+        public string Name { get; private set; }
+
+        public int? UserId { get; private set; }
+
+        public string FullName { get; private set; }
+
+        public string AuthenticationType => "Bearer";
+
+        /// <summary>
+        /// Only a named user counts as logged in.
+        /// </summary>
+        public bool IsAuthenticated => !string.IsNullOrEmpty(Name);
+    }
+}
