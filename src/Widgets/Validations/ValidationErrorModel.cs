@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
-using Bootstrapper;
 using DevExpress.Mvvm;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
@@ -10,7 +9,7 @@ using ESRI.ArcGIS.Client.Symbols;
 using Welnevel.Ted.Common.Models;
 using Welnevel.Ted.Editor.Helpers;
 using Welnevel.Ted.Editor.Managers.Projects;
-using Welnevel.Ted.Editor.Settings.UserPreferences;
+using static Welnevel.Ted.Editor.Settings.UserPreferences;
 using Welnevel.Ted.Editor.Widgets.MapWindow;
 
 namespace Welnevel.Ted.Editor.Widgets.Validations

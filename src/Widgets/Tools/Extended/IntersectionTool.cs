@@ -14,12 +14,11 @@ using Welnevel.Ted.Editor.Helpers;
 using Welnevel.Ted.Editor.Managers.Projects;
 using Welnevel.Ted.Editor.Mvvm;
 using Welnevel.Ted.Editor.Ribbon;
-using Welnevel.Ted.Editor.Settings.UserPreferences;
+using static Welnevel.Ted.Editor.Settings.UserPreferences;
 using Welnevel.Ted.Editor.Widgets.Dialogs;
 using Welnevel.Ted.Editor.Widgets.MapWindow;
 using Welnevel.Ted.Editor.Widgets.Snapping;
 using Welnevel.Ted.Editor.Widgets.Tools.Editors.Base;
-using Welnevel.Ted.Editor.ErrorHandling;
 using Welnevel.Ted.Model.Enums;
 
 namespace Welnevel.Ted.Editor.Widgets.Tools.Extended

@@ -11,7 +11,7 @@ using Welnevel.Ted.Editor.Helpers;
 using Welnevel.Ted.Editor.Managers.Projects;
 using Welnevel.Ted.Editor.Mvvm;
 using Welnevel.Ted.Editor.Ribbon;
-using Welnevel.Ted.Editor.Settings.UserPreferences;
+using static Welnevel.Ted.Editor.Settings.UserPreferences;
 using Welnevel.Ted.Editor.Widgets.MapWindow;
 using Welnevel.Ted.Editor.Widgets.Snapping;
 using Welnevel.Ted.Editor.Widgets.Tools.Editors.Base;
