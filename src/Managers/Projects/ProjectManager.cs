@@ -600,7 +600,7 @@ namespace Welnevel.Ted.Editor.Managers.Projects
         {
             try
             {
-                Directory.GetAccessControl(directoryPath);
+                new DirectoryInfo(directoryPath).GetAccessControl();
                 return true;
             }
             catch (UnauthorizedAccessException)
