@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Welnevel.Ted.Editor.Widgets.MapObjectDetails;
 using Welnevel.Ted.Editor.Widgets.Settings;
 
 namespace Welnevel.Ted.Editor

@@ -14,14 +14,8 @@ using Welnevel.Ted.Editor.Widgets.Snapping;
 using Welnevel.Ted.Editor.Widgets.StatusBar.Base;
 using Welnevel.Ted.Editor.Widgets.Tools.Base;
 using Welnevel.Ted.Editor.Widgets.Tools.Editors.Base;
-using Welnevel.Ted.Editor.Widgets.Topology;
 using Welnevel.Ted.Editor.Widgets.Validations;
 using StructureMap;
-using Welnevel.Ted.Editor.Widgets.Bookmarks.Export;
-using Welnevel.Ted.Editor.Widgets.Bookmarks.Import;
-using Welnevel.Ted.Editor.Widgets.Bookmarks;
-using Welnevel.Ted.Editor.Widgets.Validations.Base;
-using Welnevel.Ted.Editor.Widgets.Tools.VertexEditorTool;
 
 namespace Welnevel.Ted.Editor
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DevExpress.Mvvm;
 using ESRI.ArcGIS.Client.Geometry;
-using Welnevel.Ted.Editor.Managers.Map;
 using Welnevel.Ted.Editor.Managers.Projects;
 
 namespace Welnevel.Ted.Editor.Widgets.AttributeTable

@@ -1,7 +1,6 @@
 using System.Windows;
 using Welnevel.Ted.Editor.Assets;
 using Welnevel.Ted.Editor.Managers.Projects;
-using Welnevel.Ted.Editor.Widgets.BaseModels;
 
 namespace Welnevel.Ted.Editor.Widgets.AttributeTable
 {

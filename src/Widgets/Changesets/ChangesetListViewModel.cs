@@ -12,7 +12,6 @@ using Welnevel.Ted.Editor.Assets;
 using Welnevel.Ted.Editor.Docking;
 using Welnevel.Ted.Editor.Exceptions;
 using Welnevel.Ted.Editor.Helpers;
-using Welnevel.Ted.Editor.Managers.Map;
 using Welnevel.Ted.Editor.Managers.Projects;
 using Welnevel.Ted.Editor.Mvvm;
 using Welnevel.Ted.Editor.Ribbon;

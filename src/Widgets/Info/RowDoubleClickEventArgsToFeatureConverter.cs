@@ -7,7 +7,6 @@ using DevExpress.Xpf.Grid.TreeList;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
 using Welnevel.Ted.Editor.Helpers;
-using Welnevel.Ted.Editor.Managers.Map;
 using Welnevel.Ted.Editor.Settings;
 using Welnevel.Ted.Editor.Managers.Projects;
 

@@ -2,9 +2,7 @@ using System.Windows.Controls;
 using System.Windows;
 using DevExpress.Xpf.Grid;
 using Welnevel.Ted.Editor.Managers;
-using Welnevel.Ted.Editor.ViewModels;
 using Welnevel.Ted.Editor.Managers.Projects;
-using Welnevel.Ted.Editor.ViewModels.Interfaces;
 
 namespace Welnevel.Ted.Editor.Widgets.SearchFeatures
 {

@@ -5,11 +5,9 @@ using DevExpress.Mvvm.UI;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
 using NLog;
-using Welnevel.Ted.Editor.Controls.Utils;
 using Welnevel.Ted.Editor.Helpers;
 using Welnevel.Ted.Editor.Managers;
 using Welnevel.Ted.Editor.Managers.Projects;
-using Welnevel.Ted.Editor.Widgets.Extensions;
 using Welnevel.Ted.Model.Enums;
 
 namespace Welnevel.Ted.Editor.Widgets.TOC

@@ -22,14 +22,8 @@ using Welnevel.Ted.Editor.MessengerMessages;
 using Welnevel.Ted.Editor.Ribbon;
 using Welnevel.Ted.Editor.Settings;
 using Welnevel.Ted.Editor.Widgets.AttributeTable;
-using Welnevel.Ted.Editor.Widgets.CommandLine;
 using Welnevel.Ted.Editor.Widgets.CustomSymbols;
-using Welnevel.Ted.Editor.Widgets.Layouts;
-using Welnevel.Ted.Editor.Widgets.LayoutJobs;
 using Welnevel.Ted.Editor.Widgets.MapWindow;
-using Welnevel.Ted.Editor.Widgets.MapWindow.Tools.MouseTools;
-using Welnevel.Ted.Editor.Widgets.Tools.Advanced;
-using Welnevel.Ted.Editor.Widgets.Tools.Measure;
 using Welnevel.Ted.Editor.Widgets.Tools.Selection.ByAttributes;
 using Welnevel.Ted.Model.Enums;
 

@@ -7,7 +7,6 @@ using System.Windows;
 using DevExpress.Mvvm;
 using ESRI.ArcGIS.Client.Geometry;
 using Welnevel.Ted.Editor.Assets;
-using Welnevel.Ted.Editor.Common;
 using Welnevel.Ted.Editor.Managers.Projects;
 using Welnevel.Ted.Editor.Mvvm;
 using Welnevel.Ted.Editor.Ribbon;

@@ -5,7 +5,6 @@ using DevExpress.Mvvm;
 using ESRI.ArcGIS.Client;
 using ESRI.ArcGIS.Client.Geometry;
 using Welnevel.Ted.Editor.Assets;
-using Welnevel.Ted.Editor.Controls.Canvas.Renderers;
 using Welnevel.Ted.Editor.Exceptions;
 using Welnevel.Ted.Editor.Managers.Projects;
 using Welnevel.Ted.Editor.MessengerMessages;

@@ -9,7 +9,6 @@ using DevExpress.Xpf.Editors.Helpers;
 using WELNEVEL.Commons.FontIcons;
 using Welnevel.Ted.Editor.Managers.Projects;
 using Welnevel.Ted.Editor.Ribbon;
-using Welnevel.Ted.Editor.Widgets.Context;
 using Welnevel.Ted.Editor.Widgets.Dialogs;
 using Welnevel.Ted.Editor.Widgets.MapWindow;
 using Welnevel.Ted.Editor.Widgets.Snapping;
