@@ -10,26 +10,6 @@ using Welnevel.Ted.Editor.Widgets.Snapping;
 
 namespace Welnevel.Ted.Editor.Widgets.Sketching
 {
-    public interface ISketch
-    {
-        void Activate(SketchType sketchType, IRenderer renderer, Polygon sketchArea, bool useSnapping = true,
-                      bool fillZ = true);
-        void Deactivate();
-
-        event EventHandler<SketchCompletedEventArgs> DrawCompleted;
-        event EventHandler<SketchActiveSegmentChangedEventArgs> ActiveSegmentChanged;
-        event EventHandler Deactivated;
-        event EventHandler SketchingOutsideSketchArea;
-    }
-
-    public enum SketchType
-    {
-        Point,
-        Line,
-        Rectangle,
-        Polygon
-    }
-
     /// <summary>
     /// Front for the drawing tools, one per SketchType. Only one can be active at a time, and its
     /// events are passed on with this as sender.

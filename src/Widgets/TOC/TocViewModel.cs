@@ -347,7 +347,7 @@ namespace Welnevel.Ted.Editor.Widgets.TOC
         }
 
         public TocViewModel(IMapControl mapControl, IProjectManager projectManager)
-            : base(Messages.Content, ApplicationIcons.TocIcon, RibbonPosition.MainTools, contentOrder: 0, defaultPanelPosition: PanelPosition.Left)
+            : base(Messages.Content, ApplicationIcons.TocIcon, RibbonPosition.MainTools, order: 0, defaultPosition: PanelPosition.Left)
         {
             TocItems = new ObservableCollection<TocItemViewModel>();
             GridConfiguration = UserPreferences.LoadTocGridConfiguration();

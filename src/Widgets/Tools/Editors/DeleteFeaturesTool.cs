@@ -34,10 +34,10 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Editors
 				projectManager: projectManager,
 				snapManager: snapManager,
 				mapControl: mapControl,
-				name: Messages.DeleteFeatures,
-				ribbonPosition: RibbonPosition.BasicTools,
-				ribbonOrder: 5,
-				largeIconResource: ApplicationIcons.DeleteFeatureToolIcon)
+				caption: Messages.DeleteFeatures,
+				group: RibbonPosition.BasicTools,
+				order: 5,
+				icon: ApplicationIcons.DeleteFeatureToolIcon)
 		{
 			_messageBoxServiceFactory = messageBoxServiceFactory;
 			// The Delete key handler is attached here rather than in ActivateCore, so it runs

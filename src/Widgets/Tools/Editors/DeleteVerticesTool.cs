@@ -34,10 +34,10 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Editors
 				projectManager: projectManager,
 				snapManager: snapManager,
 				mapControl: mapControl,
-				name: Messages.DeleteVertices,
-				ribbonPosition: RibbonPosition.BasicTools,
-				ribbonOrder: 20,
-				largeIconResource: ApplicationIcons.DeleteVerticesToolIcon)
+				caption: Messages.DeleteVertices,
+				group: RibbonPosition.BasicTools,
+				order: 20,
+				icon: ApplicationIcons.DeleteVerticesToolIcon)
 		{
 			_messageBoxServiceFactory = messageBoxServiceFactory;
 		}

@@ -25,7 +25,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Selection
         /// <param name="messageBoxServiceFactory">Factory for <c>IMessageBoxService</c>, needed to represent confirmation to user</param>
         public DeleteSelectionTool(IProjectManager projectManager, Func<IMessageBoxService> messageBoxServiceFactory)
             : base(projectManager, Messages.DeleteSelection, RibbonPosition.MassOperations,
-            index: 9999, icon: ApplicationIcons.DeleteSelectionIcon)
+            order: 9999, icon: ApplicationIcons.DeleteSelectionIcon)
         {
             _messageBoxServiceFactory = messageBoxServiceFactory;
         }

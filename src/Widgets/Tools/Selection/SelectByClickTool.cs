@@ -25,7 +25,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Selection
         /// <param name="snapManager">snap manager</param>
         /// <param name="mapControl">map control</param>
         public SelectByClickTool(IProjectManager projectManager, ISnapManager snapManager, IMapControl mapControl)
-            : base(projectManager, Messages.SelectByClick, RibbonPosition.Selection, index: 1, icon: ApplicationIcons.SelectionToolIcon)
+            : base(projectManager, Messages.SelectByClick, RibbonPosition.Selection, order: 1, icon: ApplicationIcons.SelectionToolIcon)
         {
             _snapManager = snapManager;
             _mapControl = mapControl;
