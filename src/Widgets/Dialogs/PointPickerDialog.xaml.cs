@@ -229,7 +229,7 @@ namespace Welnevel.Ted.Editor.Widgets.Dialogs
 
     public class PointGridModel
     {
-        public readonly ESRI.ArcGIS.Client.Geometry.MapPoint Point;
+        public ESRI.ArcGIS.Client.Geometry.MapPoint Point { get; private set; }
         public readonly Managers.Projects.TedFeature Feature;
         public readonly int Index;
 
