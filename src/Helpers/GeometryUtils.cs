@@ -212,5 +212,14 @@ namespace Welnevel.Ted.Editor.Helpers
 			// line.
 			return Math.Sign(result1) == Math.Sign(result2);
 		}
+
+		/// <summary>
+		/// True when every path ends where it starts, to 0.01 in X and Y.
+		/// </summary>
+		public static bool IsPolylineClosed(Polyline polyline)
+		{
+			return polyline.Paths.Any() && polyline.Paths.All(path => path.Count > 2
+				&& Math.Abs(path[0].X - path[path.Count - 1].X) < 0.01 && Math.Abs(path[0].Y - path[path.Count - 1].Y) < 0.01);
+		}
 	}
 }

@@ -135,6 +135,17 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 			private set;
 		}
 
+		/// <summary>
+		/// The layer's data; a changeset's map packages hold it in S-JTSK (WKID 102067), as the
+		/// project's extent is.
+		/// </summary>
+		public TedLayerData TedData { get; } = new TedLayerData(new SpatialReference(102067));
+
+		/// <summary>
+		/// The table of contents entry showing this layer; set when the entry is made.
+		/// </summary>
+		public TocLayerViewModel TocLayerViewModel { get; internal set; }
+
 		#endregion
 
 		#region Public ctors

@@ -104,6 +104,7 @@ namespace Welnevel.Ted.Editor.Managers.Projects
                 CanBeEditable = tedFeatureLayer.Editable;
                 IsEditable = tedFeatureLayer.Editable;
                 IsForTextLayer = tedFeatureLayer is TedTextLayer;
+                tedFeatureLayer.TocLayerViewModel = this;
 
                 tedFeatureLayer.SelectionChanged += tedFeatureLayer_SelectionChanged;
             }

@@ -338,6 +338,24 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
             return result;
         }
 
+        /// <summary>
+        /// The crossings, where one piece ends and the next begins, must lie inside the edit area;
+        /// otherwise the user is told and may have the edit area shown.
+        /// </summary>
+        bool IsIntersectionInsideEditArea(IList<Polyline> intersectionResult)
+        {
+            if (CurrentProject.EditArea == null)
+                return true;
+
+            var insideEditArea = intersectionResult.Take(intersectionResult.Count - 1)
+                .All(x => EsriUtils.IsVertexInside(CurrentProject.EditArea, x.Paths.Last().Last()));
+
+            if (!insideEditArea && _messageBoxServiceFactory().Show(Messages.M102, Messages.AttentionExclamation, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
+                Messenger.Default.Send(new MessengerMessages.ShowEditAreaMessage());
+
+            return insideEditArea;
+        }
+
         IEnumerable<EditingChange> GetEditingChanges(TedFeature affectedFeature, IList<Polyline> intersectionResult)
         {
             // Fewer than two pieces means no crossing was found, so the feature is left unchanged.

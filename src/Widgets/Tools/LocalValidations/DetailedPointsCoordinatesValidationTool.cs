@@ -73,6 +73,43 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
             }
         }
 
+        /// <summary>
+        /// Heights of the survey points inside the area, by position (in the spatial reference of
+        /// their layer); points without a height are left out.
+        /// </summary>
+        private IDictionary<MapPoint, ISet<double>> GetReferencePointsWithHeights(IEnumerable<TocLayerViewModel> detailedPointsLayers, Polygon validationArea)
+        {
+            var result = new Dictionary<MapPoint, ISet<double>>();
+
+            foreach (var layer in detailedPointsLayers.Select(x => x.TedLayer).OfType<TedFeatureLayer>())
+            {
+                foreach (var point in layer.Features.Where(x => !x.IsDeleted).Select(x => x.Geometry).OfType<MapPoint>()
+                    .Where(x => !double.IsNaN(x.Z) && EsriUtils.IsVertexInside(validationArea, x)))
+                {
+                    var key = new MapPoint(point.X, point.Y, layer.TedData.SpatialReference);
+                    if (!result.ContainsKey(key))
+                    {
+                        result.Add(key, new HashSet<double>());
+                    }
+
+                    result[key].Add(point.Z);
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The vertices of the line that carry a height, with that height; null when none does.
+        /// </summary>
+        private IList<KeyValuePair<MapPoint, double>> GetController(PolylineViewModel polyline)
+        {
+            var controlVertices = polyline.Polyline.Paths.SelectMany(x => x).Where(x => !double.IsNaN(x.Z))
+                .Select(x => new KeyValuePair<MapPoint, double>(x, x.Z)).ToList();
+
+            return controlVertices.Any() ? controlVertices : null;
+        }
+
         private IEnumerable<Tuple<TocLayerViewModel, TedFeature, IList<MapPoint>>> CheckVertexHeights(
             IEnumerable<TocLayerViewModel> layersForValidation,
             IDictionary<MapPoint,ISet<double>> referencePointsAndHeights, Polygon validationArea)

@@ -24,6 +24,13 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
 
         public IList<MapPoint> Details { get; private set; }
 
+        /// <summary>
+        /// Where the finding lies: its first point, NaN when it has none.
+        /// </summary>
+        public double X => Details.Count > 0 ? Details[0].X : double.NaN;
+
+        public double Y => Details.Count > 0 ? Details[0].Y : double.NaN;
+
         public LocalErrorInfo(TocLayerViewModel tocLayer, TedFeature erroredFeature, string errorName, IList<MapPoint> details)
         {
             TocLayer = tocLayer;

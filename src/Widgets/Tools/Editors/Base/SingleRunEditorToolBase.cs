@@ -63,6 +63,14 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Editors.Base {
         }
 
         /// <summary>
+        /// True when there is no edit area or every vertex of the feature lies inside it.
+        /// </summary>
+        protected bool IsFeatureInsideEditArea(TedFeature feature) {
+            var editArea = CurrentProject.EditArea;
+            return editArea == null || Helpers.EsriUtils.GetVertices(feature.Geometry, true).SelectMany(x => x).All(x => Helpers.EsriUtils.IsVertexInside(editArea, x));
+        }
+
+        /// <summary>
         /// The tool's caption doubles as the description of the edit action.
         /// </summary>
         public string EditorActionDescription {
