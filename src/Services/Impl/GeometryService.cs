@@ -81,10 +81,11 @@ namespace Welnevel.Ted.Editor.Services.Impl
         {
             var segmentsA = Segments(a).ToList();
             var segmentsB = Segments(b).ToList();
+            IList<IList<MapPoint>> areasA = Areas(a), areasB = Areas(b);
 
             return segmentsA.Any(x => segmentsB.Any(y => SegmentsMeet(x.Item1, x.Item2, y.Item1, y.Item2)))
-                || segmentsA.Any(x => IsInside(x.Item1, Areas(b)))
-                || segmentsB.Any(x => IsInside(x.Item1, Areas(a)));
+                || segmentsA.Any(x => IsInside(x.Item1, areasB))
+                || segmentsB.Any(x => IsInside(x.Item1, areasA));
         }
 
         /// <summary>
