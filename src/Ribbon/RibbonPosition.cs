@@ -65,6 +65,9 @@ namespace Welnevel.Ted.Editor.Ribbon
     public static RibbonPosition LocalValidations =
      new RibbonPosition(RibbonTabPosition.ValidationTab, "LocalValidationsGroup", Messages.LocalValidations, 10);
 
+    public static RibbonPosition Import =
+        new RibbonPosition(RibbonTabPosition.ImportTab, "ImportGroup", Messages.Import, 0);
+
     public static RibbonPosition Other =
         new RibbonPosition(RibbonTabPosition.OtherTab, "OtherGroup", Messages.Other, 0);
 
