@@ -8,9 +8,6 @@ namespace Welnevel.Ted.Editor.Widgets.Settings
     /// </summary>
     public partial class SettingsControl : UserControl
     {
-        /// <summary>
-        /// The XAML holds only an empty Grid, so this control renders nothing.
-        /// </summary>
         public SettingsControl()
         {
             InitializeComponent();
