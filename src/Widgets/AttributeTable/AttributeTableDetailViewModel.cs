@@ -261,9 +261,8 @@ namespace Welnevel.Ted.Editor.Widgets.AttributeTable
             IsSelected = IsVisible = true;
             if (featureToSelectObjectId != null)
             {
-                // The ids are boxed, so == compares references here. A match needs the same boxed
-                // instance. SingleOrDefault throws if two rows match.
-                var selectedFeature = Features.SingleOrDefault(x => x.ObjectId == featureToSelectObjectId);
+                // SingleOrDefault throws if two rows match.
+                var selectedFeature = Features.SingleOrDefault(x => Equals(x.ObjectId, featureToSelectObjectId));
                 if (selectedFeature != null)
                 {
                     SelectedFeature = selectedFeature;
@@ -492,7 +491,7 @@ namespace Welnevel.Ted.Editor.Widgets.AttributeTable
             }
             if (featureToSelectObjectId != null)
             {
-                var selectedFeature = Features.SingleOrDefault(x => x.ObjectId == featureToSelectObjectId);
+                var selectedFeature = Features.SingleOrDefault(x => Equals(x.ObjectId, featureToSelectObjectId));
                 if (selectedFeature != null)
                 {
                     SelectedFeature = selectedFeature;

@@ -15,7 +15,7 @@ namespace DevExpress.Xpf.Editors
 
     /// <summary>A text box whose EditValue follows the text: a decimal under a numeric mask (null when
     /// the text is no number), else the text itself.</summary>
-    public class TextEdit : TextBox
+    public partial class TextEdit : TextBox
     {
         public static readonly DependencyProperty EditValueProperty = Dp.Reg<TextEdit, object>("EditValue", null, (t, e) => t.OnEditValueChanged(), true);
         private bool _syncing;
@@ -36,7 +36,7 @@ namespace DevExpress.Xpf.Editors
             base.OnTextChanged(e);
             if (_syncing) return;
             _syncing = true;
-            if (MaskType != MaskType.Numeric) EditValue = Text;
+            if (MaskType != MaskType.Numeric) EditValue = TextAsEditValueType();
             else EditValue = decimal.TryParse(Text, NumberStyles.Number, CultureInfo.CurrentCulture, out decimal d) ? d : (object)null;
             _syncing = false;
         }

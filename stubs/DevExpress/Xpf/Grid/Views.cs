@@ -133,7 +133,7 @@ namespace DevExpress.Xpf.Grid
         }
     }
 
-    public class TreeListView : DataViewBase
+    public partial class TreeListView : DataViewBase
     {
         public static readonly DependencyProperty AllowNodeDragDropProperty = Dp.Reg<TreeListView, bool>("AllowNodeDragDrop");
         private static readonly DataTemplate NodeTemplate = CreateNodeTemplate();
@@ -171,7 +171,7 @@ namespace DevExpress.Xpf.Grid
         }
 
         internal IEnumerable ChildrenOf(object item) =>
-            ChildNodesSelector?.SelectChildren(item) ?? (string.IsNullOrEmpty(ChildNodesPath) ? null : DataControlBase.GetFieldValue(item, ChildNodesPath) as IEnumerable);
+            TreeDerivationMode == TreeDerivationMode.HierarchicalDataTemplate ? TemplateChildrenOf(item) : ChildNodesSelector?.SelectChildren(item) ?? (string.IsNullOrEmpty(ChildNodesPath) ? null : DataControlBase.GetFieldValue(item, ChildNodesPath) as IEnumerable);
 
         internal override IEnumerable RowsForHost() => TreeListControl?.RootNodes;
 
