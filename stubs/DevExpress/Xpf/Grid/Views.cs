@@ -1,5 +1,6 @@
 // Stand-in for the DevExpress WPF grid views, columns and event args, written from this program's
-// calls. A view lists its control's rows (no cells, no in-place editors, no drag and drop); it raises
+// calls. A view lists its control's rows (a row without a template of its own shows its columns'
+// values; no in-place editors, no drag and drop); it raises
 // RowDoubleClick with the row and the column under the mouse, taking the visible columns side by side
 // at their widths.
 using System;
@@ -121,8 +122,41 @@ namespace DevExpress.Xpf.Grid
 
         internal override IEnumerable RowsForHost() => DataControl.Rows;
         internal override void SelectRowCore(object row) => ((ListBox)RowsHost).SelectedItem = row;
-        internal override void PrepareRowsHost(ItemsControl host) =>
+        internal override void PrepareRowsHost(ItemsControl host)
+        {
             ((ListBox)host).SelectionChanged += (s, e) => { if (e.OriginalSource == host) OnHostSelectionChanged(((ListBox)host).SelectedItem); };
+            host.ItemTemplateSelector = new ColumnCellsTemplateSelector(this);
+        }
+
+        /// <summary>
+        /// A row with no template of its own for its type shows one cell per visible column: the
+        /// value of the column's field at the column's width.
+        /// </summary>
+        private class ColumnCellsTemplateSelector : DataTemplateSelector
+        {
+            private readonly GridViewBase _view;
+
+            public ColumnCellsTemplateSelector(GridViewBase view) => _view = view;
+
+            public override DataTemplate SelectTemplate(object item, DependencyObject container)
+            {
+                if (item == null || _view.DataControl == null) return null;
+                for (Type type = item.GetType(); type != null; type = type.BaseType)
+                {
+                    if (_view.TryFindResource(new DataTemplateKey(type)) is DataTemplate) return null;
+                }
+                var cells = new FrameworkElementFactory(typeof(StackPanel));
+                cells.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+                foreach (BaseColumn column in _view.DataControl.ColumnsCore.Where(c => c.Visible).OrderBy(c => c.VisibleIndex))
+                {
+                    var cell = new FrameworkElementFactory(typeof(TextBlock));
+                    cell.SetBinding(TextBlock.TextProperty, new Binding(column.FieldName));
+                    cell.SetValue(WidthProperty, column.ActualWidth);
+                    cells.AppendChild(cell);
+                }
+                return new DataTemplate { VisualTree = cells };
+            }
+        }
     }
 
     public class TableView : GridViewBase
