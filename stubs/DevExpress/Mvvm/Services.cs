@@ -59,7 +59,6 @@ namespace DevExpress.Mvvm
 
     public interface ISplashScreenService
     {
-        void ShowSplashScreen();
         void HideSplashScreen();
     }
 

@@ -1,6 +1,5 @@
 // Stand-in for the ArcGIS Runtime SDK for WPF 10.x (ESRI.ArcGIS.Client), written from this program's calls.
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using ESRI.ArcGIS.Client.FeatureService;
 using ESRI.ArcGIS.Client.Symbols;

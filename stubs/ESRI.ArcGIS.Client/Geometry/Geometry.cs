@@ -40,7 +40,6 @@ namespace ESRI.ArcGIS.Client.Geometry
 	/// <summary>A point; equal to another point with the same X and Y (no == overload).</summary>
 	public class MapPoint : Geometry
 	{
-		public MapPoint() { }
 		public MapPoint(double x, double y) { X = x; Y = y; }
 		public MapPoint(double x, double y, SpatialReference spatialReference) : this(x, y) { SpatialReference = spatialReference; }
 		public MapPoint(double x, double y, double z, SpatialReference spatialReference) : this(x, y, spatialReference) { Z = z; }

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace DevExpress.Data.Filtering
 {
-    public enum BinaryOperatorType { Equal, NotEqual }
+    public enum BinaryOperatorType { Equal }
 
     public enum UnaryOperatorType { Not }
 
@@ -12,7 +12,7 @@ namespace DevExpress.Data.Filtering
 
     public enum FunctionOperatorType { Contains }
 
-    public enum Aggregate { Exists, Count }
+    public enum Aggregate { }
 
     public interface IClientCriteriaVisitor
     {

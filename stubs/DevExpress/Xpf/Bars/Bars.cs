@@ -1,9 +1,6 @@
-// Stand-in for DevExpress WPF bars, written from this program's calls. Plain WPF buttons; glyphs are
-// carried, not drawn.
+// Stand-in for DevExpress WPF bars, written from this program's calls. Plain WPF buttons.
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Media;
 
 namespace DevExpress.Xpf.Bars
 {
@@ -27,17 +24,5 @@ namespace DevExpress.Xpf.Bars
 
     public class BarButtonItem : Button
     {
-        public static readonly DependencyProperty GlyphProperty = Dp.Reg<BarButtonItem, ImageSource>("Glyph");
-        public static readonly DependencyProperty LargeGlyphProperty = Dp.Reg<BarButtonItem, ImageSource>("LargeGlyph");
-        public ImageSource Glyph { get => (ImageSource)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
-        public ImageSource LargeGlyph { get => (ImageSource)GetValue(LargeGlyphProperty); set => SetValue(LargeGlyphProperty, value); }
-    }
-
-    public class BarCheckItem : ToggleButton
-    {
-        public static readonly DependencyProperty GlyphProperty = BarButtonItem.GlyphProperty.AddOwner(typeof(BarCheckItem));
-        public static readonly DependencyProperty LargeGlyphProperty = BarButtonItem.LargeGlyphProperty.AddOwner(typeof(BarCheckItem));
-        public ImageSource Glyph { get => (ImageSource)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
-        public ImageSource LargeGlyph { get => (ImageSource)GetValue(LargeGlyphProperty); set => SetValue(LargeGlyphProperty, value); }
     }
 }

@@ -39,7 +39,6 @@ namespace DevExpress.Xpf.Grid
 #pragma warning disable CS0067 // in-place editing raises these; the stand-in opens no editors
         public event EventHandler<ShowingEditorEventArgs> ShowingEditor;
         public event EventHandler<CellValueChangedEventArgs> CellValueChanging;
-        public event EventHandler<CellValueChangedEventArgs> CellValueChanged;
 #pragma warning restore CS0067
 
         internal ItemsControl RowsHost { get; private set; }
@@ -169,7 +168,6 @@ namespace DevExpress.Xpf.Grid
 
     public partial class TreeListView : DataViewBase
     {
-        public static readonly DependencyProperty AllowNodeDragDropProperty = Dp.Reg<TreeListView, bool>("AllowNodeDragDrop");
         private static readonly DataTemplate NodeTemplate = CreateNodeTemplate();
         private static readonly Style NodeStyle = CreateNodeStyle();
         private string _childNodesPath, _expandStateFieldName;
@@ -181,10 +179,6 @@ namespace DevExpress.Xpf.Grid
         }
 
         public TreeListControl TreeListControl => DataControl as TreeListControl;
-        public bool AllowNodeDragDrop { get => (bool)GetValue(AllowNodeDragDropProperty); set => SetValue(AllowNodeDragDropProperty, value); }
-        /// <summary>Always empty: the stand-in does no drag and drop.</summary>
-        public IEnumerable<TreeListNode> DragNodes => Array.Empty<TreeListNode>();
-        public TreeListDragDropState DragDropState { get; } = new TreeListDragDropState();
 
         /// <summary>Property path of an item's child items.</summary>
         public string ChildNodesPath { get => _childNodesPath; set { _childNodesPath = value; DataControl?.RefreshData(); } }
@@ -272,8 +266,6 @@ namespace DevExpress.Xpf.Grid
         public bool AllowEditing { get; set; } = true;
         public bool AllowResizing { get; set; } = true;
         public Style CellStyle { get; set; }
-        public DataTemplate CellTemplate { get; set; }
-        public DataTemplateSelector CellTemplateSelector { get; set; }
         public ColumnSortOrder SortOrder { get => _sortOrder; set { _sortOrder = value; Owner?.RefreshData(); } }
         public int SortIndex { get => _sortIndex; set { _sortIndex = value; Owner?.RefreshData(); } }
         public ColumnSortMode SortMode { get => _sortMode; set { _sortMode = value; Owner?.RefreshData(); } }
@@ -290,21 +282,11 @@ namespace DevExpress.Xpf.Grid
     /// <summary>The data a cell template is given.</summary>
     public class GridCellData
     {
-        public GridCellData(object row, BaseColumn column)
-        {
-            RowData = new RowData(row);
-            Column = column;
-            Value = DataControlBase.GetFieldValue(row, column?.FieldName);
-        }
-
         public RowData RowData { get; }
-        public BaseColumn Column { get; }
-        public object Value { get; }
     }
 
     public class RowData
     {
-        public RowData(object row) => Row = row;
         public object Row { get; }
     }
 
@@ -338,7 +320,6 @@ namespace DevExpress.Xpf.Grid
 
         public GridViewHitInfoBase HitInfo { get; }
         public MouseButton ChangedButton { get; }
-        public bool Handled { get; set; }
     }
 
     public class SelectedItemChangedEventArgs : EventArgs
@@ -355,26 +336,11 @@ namespace DevExpress.Xpf.Grid
 
     public class CellValueChangedEventArgs : EventArgs
     {
-        public CellValueChangedEventArgs(BaseColumn column, object row, object value)
-        {
-            Column = column;
-            Row = row;
-            Value = value;
-        }
-
         public BaseColumn Column { get; }
-        public object Row { get; }
-        public object Value { get; }
     }
 
     public class ShowingEditorEventArgs : CancelEventArgs
     {
-        public ShowingEditorEventArgs(BaseColumn column, object row)
-        {
-            Column = column;
-            Row = row;
-        }
-
         public BaseColumn Column { get; }
         public object Row { get; }
     }
@@ -401,30 +367,6 @@ namespace DevExpress.Xpf.Grid
         public ColumnSortOrder SortOrder { get; }
         public int Result { get; set; }
         public bool Handled { get; set; }
-    }
-
-    public enum NodeDragDropType { Move, Copy }
-    public enum NodesAllowedDropType { DefaultOrOnNode, Between, None }
-    public enum NodeDragDropPosition { Before, After, Inside }
-
-    public class AllowNodeDragDropEventArgs : EventArgs
-    {
-        public NodeDragDropType NodeDragDropType { get; set; }
-        public bool IsCopy { get; set; }
-        public NodesAllowedDropType AllowedDrop { get; set; }
-        public bool AllowNodeDrop { get; set; }
-        public TreeListNode ParentNodeDropTarget { get; set; }
-    }
-
-    public class TreeListDragDropState
-    {
-        public TreeListDropNodeInfo DropNodeInfo { get; } = new TreeListDropNodeInfo();
-    }
-
-    public class TreeListDropNodeInfo
-    {
-        public TreeListNode TreeListNode { get; set; }
-        public NodeDragDropPosition NodeDragDropPosition { get; set; }
     }
 
     /// <summary>A search box; its SearchText follows the typed text both ways.</summary>

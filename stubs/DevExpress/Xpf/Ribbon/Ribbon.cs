@@ -2,7 +2,6 @@
 // tab control of pages (ItemsSource), a page group an items control of bar items with a header.
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using DevExpress.Xpf.Core;
 
 namespace DevExpress.Xpf.Ribbon
@@ -17,15 +16,11 @@ namespace DevExpress.Xpf.Ribbon
 
     public class RibbonPageGroup : HeaderedItemsControl
     {
-        public static readonly DependencyProperty GlyphProperty = Dp.Reg<RibbonPageGroup, ImageSource>("Glyph");
-
         public RibbonPageGroup()
         {
             var row = new FrameworkElementFactory(typeof(StackPanel));
             row.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
             ItemsPanel = new ItemsPanelTemplate(row);
         }
-
-        public ImageSource Glyph { get => (ImageSource)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
     }
 }
