@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Security.Principal;
 
 namespace Welnevel.Ted.Editor.Authentication
@@ -10,21 +8,21 @@ namespace Welnevel.Ted.Editor.Authentication
     /// </summary>
     public class TedPrincipal : IPrincipal
     {
-        private readonly ISet<string> _roles;
-
-        public TedPrincipal(TedIdentity identity, IEnumerable<string> roles)
+        public TedPrincipal(TedIdentity identity)
         {
             Identity = identity;
-            _roles = new HashSet<string>(roles ?? new string[0], StringComparer.OrdinalIgnoreCase);
         }
 
         public TedIdentity Identity { get; private set; }
 
         IIdentity IPrincipal.Identity => Identity;
 
+        /// <summary>
+        /// The program asks for no roles, so none are kept.
+        /// </summary>
         public bool IsInRole(string role)
         {
-            return _roles.Contains(role);
+            return false;
         }
     }
 

@@ -32,7 +32,7 @@ namespace Welnevel.Ted.Editor.Services.Impl
         }
 
         /// <summary>
-        /// The part of a polygon (or envelope) inside an envelope, as a polygon whose rings keep
+        /// The part of a polygon inside an envelope, as a polygon whose rings keep
         /// their orientation; null when nothing is inside or either geometry is missing.
         /// </summary>
         public Geometry Intersection(Geometry geometry1, Geometry geometry2)
@@ -43,24 +43,17 @@ namespace Welnevel.Ted.Editor.Services.Impl
             }
 
             var clip = geometry2 as Envelope;
-            var clipped = geometry1;
-            if (clip == null && geometry1 is Envelope)
-            {
-                clip = (Envelope)geometry1;
-                clipped = geometry2;
-            }
-
-            if (clip == null || !(clipped is Polygon || clipped is Envelope))
+            if (clip == null || !(geometry1 is Polygon))
             {
                 throw new NotSupportedException(string.Format("Only a polygon can be clipped, and only to an envelope: {0}, {1}", geometry1, geometry2));
             }
 
-            var rings = Areas(clipped).Select(x => ClipRing(x, clip)).Where(x => x.Count > 2)
+            var rings = Areas(geometry1).Select(x => ClipRing(x, clip)).Where(x => x.Count > 2)
                 .Select(x => new PointCollection(x.Concat(new[] { (MapPoint)x[0].Clone() })))
                 .ToList();
 
             return rings.Any()
-                ? new Polygon { Rings = new ObservableCollection<PointCollection>(rings), SpatialReference = clipped.SpatialReference }
+                ? new Polygon { Rings = new ObservableCollection<PointCollection>(rings), SpatialReference = geometry1.SpatialReference }
                 : null;
         }
 

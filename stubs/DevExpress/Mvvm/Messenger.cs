@@ -7,7 +7,7 @@ namespace DevExpress.Mvvm
 {
     /// <summary>
     /// Delivers each message synchronously, in registration order, to the actions registered for
-    /// exactly its type. Recipients are held until unregistered.
+    /// exactly its type. Recipients are held for the program's lifetime.
     /// </summary>
     public class Messenger
     {
@@ -18,11 +18,6 @@ namespace DevExpress.Mvvm
         public void Register<TMessage>(object recipient, Action<TMessage> action)
         {
             lock (_registrations) _registrations.Add((recipient, typeof(TMessage), action));
-        }
-
-        public void Unregister(object recipient)
-        {
-            lock (_registrations) _registrations.RemoveAll(r => r.Recipient == recipient);
         }
 
         public void Send<TMessage>(TMessage message)

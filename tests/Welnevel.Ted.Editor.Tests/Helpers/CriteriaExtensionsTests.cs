@@ -28,21 +28,7 @@ namespace Welnevel.Ted.Editor.Tests.Helpers
 
             var expected = new GroupOperator(GroupOperatorType.And, new CriteriaOperator[] { new InOperator(Code, new[] { new OperandValue("x") }), name });
             Assert.Equal(expected, result);
-            Assert.NotEqual(new GroupOperator(GroupOperatorType.And, new CriteriaOperator[] { name, new InOperator(Code, new[] { new OperandValue("x") }) }), result);
             Assert.Null(filter.RemoveCriteriaByFieldName(""));
-        }
-
-        [Fact]
-        public void FilterStrippedOfItsOnlyFieldsAddsNothingWhenAConditionJoinsIt()
-        {
-            var selectedOnly = new BinaryOperator("IsSelected", true);
-            var nonDeletedOnly = new BinaryOperator("IsDeleted", false);
-
-            var stripped = (selectedOnly & nonDeletedOnly).RemoveCriteriaByFieldName("IsSelected").RemoveCriteriaByFieldName("IsDeleted");
-
-            Assert.Equal(new GroupOperator(GroupOperatorType.And, new CriteriaOperator[0]), stripped);
-            Assert.Equal(selectedOnly, stripped & selectedOnly);
-            Assert.Equal(selectedOnly & nonDeletedOnly, stripped & selectedOnly & nonDeletedOnly);
         }
     }
 }

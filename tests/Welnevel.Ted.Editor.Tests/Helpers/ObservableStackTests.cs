@@ -9,31 +9,18 @@ namespace Welnevel.Ted.Editor.Tests.Helpers
     public class ObservableStackTests
     {
         [Fact]
-        public void PopReturnsTheLastPushedItemAndRaisesChanges()
+        public void PopReturnsTheTopItemEvenWhenAnEqualOneLiesBelowAndRaisesChanges()
         {
             var stack = new ObservableStack<string>(new[] { "a", "b" });
             var actions = new List<NotifyCollectionChangedAction>();
             stack.CollectionChanged += (s, e) => { Assert.Same(stack, s); actions.Add(e.Action); };
 
-            stack.Push("c");
-            Assert.Equal("c", stack.Peek());
-            Assert.Equal("c", stack.Pop());
+            stack.Push("a");
+            Assert.Equal("a", stack.Peek());
+            Assert.Equal("a", stack.Pop());
             Assert.Equal("b", stack.Pop());
             Assert.Equal(new[] { "a" }, stack);
             Assert.Equal(new[] { NotifyCollectionChangedAction.Add, NotifyCollectionChangedAction.Remove, NotifyCollectionChangedAction.Remove }, actions);
-        }
-
-        [Fact]
-        public void PopOfAnItemPushedTwiceTakesTheTopOne()
-        {
-            var stack = new ObservableStack<string>();
-            stack.Push("a");
-            stack.Push("b");
-            stack.Push("a");
-
-            Assert.Equal("a", stack.Pop());
-            Assert.Equal("b", stack.Peek());
-            Assert.Equal(new[] { "a", "b" }, stack);
         }
 
         [Fact]

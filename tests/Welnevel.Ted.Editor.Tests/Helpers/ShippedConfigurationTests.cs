@@ -10,10 +10,10 @@ namespace Welnevel.Ted.Editor.Tests.Helpers
         [Fact]
         public void TheShippedConfigurationHoldsTheAppSettingsTheProgramReads()
         {
-            Assert.NotEmpty(ConfigurationHelper.GetString("TedShareName"));
+            Assert.Equal("Ted", ConfigurationHelper.GetString("TedShareName"));
             foreach (var key in new[] { "ShowExceptionFullDetail", "Is3D", "ValidateIn3D" })
             {
-                ConfigurationHelper.GetBool(key);
+                Assert.False(ConfigurationHelper.GetBool(key));
             }
         }
 

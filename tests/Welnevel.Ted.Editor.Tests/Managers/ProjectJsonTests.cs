@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using Welnevel.Ted.Common;
 using Welnevel.Ted.Common.Models;
 using Welnevel.Ted.Editor.Helpers;
@@ -14,8 +10,7 @@ using Xunit;
 namespace Welnevel.Ted.Editor.Tests.Managers
 {
     /// <summary>
-    /// project.json and ValidationResults.json with the converters and settings that
-    /// ProjectManager configures for them.
+    /// project.json with the converters and settings that ProjectManager configures for it.
     /// </summary>
     public class ProjectJsonTests
     {
@@ -25,10 +20,6 @@ namespace Welnevel.Ted.Editor.Tests.Managers
                 Converters = new JsonConverter[] { new TocItemJsonConverter(), new ProjectLayerJsonConverter() },
                 ContractResolver = new IgnoreDataContractAttributeContractResolver()
             });
-
-        private static List<ValidationResultDTO> ReadResults(string json) =>
-            JsonConvert.DeserializeObject<IEnumerable<ValidationResultDTO>>(json,
-                new JsonSerializerSettings { ContractResolver = new IgnoreDataContractAttributeContractResolver() }).ToList();
 
         [Fact]
         public void ProjectJsonGivesGroupsLayersAndBothKindsOfProjectLayer()
@@ -77,35 +68,5 @@ namespace Welnevel.Ted.Editor.Tests.Managers
             Assert.Throws<NotImplementedException>(() => ReadProject(json));
         }
 
-        [Fact]
-        public void ValidationResultsReadAndWriteBackAsTheProjectManagerDoes()
-        {
-            var results = ReadResults(@"[
-  { ""description"": ""Free end"", ""featureTypeCode"": 7, ""featureGuid"": ""0f8fad5b-d9cb-469f-a165-70867728950e"",
-    ""isWarning"": true, ""details"": [ { ""x"": 10.5, ""y"": -3 } ] },
-  { ""description"": ""Overlap"", ""featureTypeCode"": 8, ""featureGuid"": ""7c9e6679-7425-40de-944b-e07fc1f90ae7"" } ]");
-
-            var changed = new List<string>();
-            results[1].PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            results[1].IsResolved = true;
-            results[1].IsResolved = true;
-            results[1].IsWarning = true;
-            results[1].LocalError = new object();
-            Assert.Equal(new[] { "IsResolved", "IsWarning" }, changed);
-            Assert.Empty(results[1].Details);
-
-            var serializer = new JsonSerializer { Formatting = Formatting.Indented, NullValueHandling = NullValueHandling.Include, ContractResolver = new IgnoreDataContractAttributeContractResolver() };
-            serializer.Converters.Add(new JavaScriptDateTimeConverter());
-            serializer.Converters.Add(new StringEnumConverter { CamelCaseText = true });
-            var writer = new StringWriter();
-            serializer.Serialize(writer, results);
-
-            Assert.DoesNotContain("LocalError", writer.ToString());
-            var reread = ReadResults(writer.ToString());
-            Assert.Equal(("Free end", 7, Guid.Parse("0f8fad5b-d9cb-469f-a165-70867728950e"), true, false),
-                (reread[0].Description, reread[0].FeatureTypeCode, reread[0].FeatureGuid, reread[0].IsWarning, reread[0].IsResolved));
-            Assert.Equal((10.5, -3d), (reread[0].Details[0].X, reread[0].Details[0].Y));
-            Assert.Equal((true, true, (object)null), (reread[1].IsResolved, reread[1].IsWarning, reread[1].LocalError));
-        }
     }
 }

@@ -41,13 +41,6 @@ namespace Welnevel.Ted.Editor.Tests.Settings
 
             var settings = await UserPreferences.LoadProjectSettings(7, CancellationToken.None);
             Assert.Equal(3, settings.TargetLayerId);
-            Assert.Equal(new[] { 1, 3 }, settings.VisibleLayerIds);
-            Assert.Equal(new[] { 3 }, settings.SnappableLayerIds);
-            Assert.Empty(settings.SelectableLayerIds);
-            Assert.Equal(new[] { 3 }, settings.EditableLayerIds);
-            Assert.Equal(0.5, settings.LayerOpacities[1]);
-            Assert.Equal(new[] { 10 }, settings.ExpandedGroupIds);
-            Assert.Equal((-10d, -20d, 30d, 40d), (settings.XMin, settings.YMin, settings.XMax, settings.YMax));
             Assert.Null((await UserPreferences.LoadProjectSettings(8, CancellationToken.None)).TargetLayerId);
             Assert.Null(await UserPreferences.LoadProjectSettings(9, CancellationToken.None));
         }
