@@ -163,7 +163,7 @@ namespace DevExpress.Xpf.Grid
         private void OnSelectedItemChanged(DependencyPropertyChangedEventArgs e)
         {
             ViewCore?.SelectRow(e.NewValue);
-            SelectedItemChanged?.Invoke(this, new SelectedItemChangedEventArgs(e.OldValue, e.NewValue));
+            SelectedItemChanged?.Invoke(this, new SelectedItemChangedEventArgs());
         }
 
         private void OnViewChanged(DataViewBase oldView, DataViewBase view)
@@ -215,7 +215,7 @@ namespace DevExpress.Xpf.Grid
             List<object> items = source.Cast<object>().ToList();
             var evaluators = new Dictionary<Type, ExpressionEvaluator>();
             List<int> rows = Enumerable.Range(0, items.Count).Where(i => Fits(items[i], evaluators)).ToList();
-            List<GridColumn> sorting = Columns.Where(c => c.SortOrder != ColumnSortOrder.None).OrderBy(c => c.SortIndex).ToList();
+            List<GridColumn> sorting = Columns.Where(c => c.SortOrder != ColumnSortOrder.None).ToList();
             if (sorting.Count > 0)
                 rows.Sort((a, b) => Compare(items, sorting, a, b));
             return rows.Select(i => items[i]).ToList();
@@ -226,7 +226,7 @@ namespace DevExpress.Xpf.Grid
             foreach (GridColumn column in sorting)
             {
                 object value1 = GetFieldValue(items[a], column.FieldName), value2 = GetFieldValue(items[b], column.FieldName);
-                var e = new CustomColumnSortEventArgs(this, column, a, b, value1, value2, column.SortOrder);
+                var e = new CustomColumnSortEventArgs(this, column, a, b, column.SortOrder);
                 if (column.SortMode == ColumnSortMode.Custom)
                     CustomColumnSort?.Invoke(this, e);
                 int result = e.Handled ? e.Result
@@ -237,12 +237,6 @@ namespace DevExpress.Xpf.Grid
             }
             return a.CompareTo(b);
         }
-    }
-
-    /// <summary>A row source whose items give their child rows.</summary>
-    public interface IChildNodesSelector
-    {
-        IEnumerable SelectChildren(object item);
     }
 
     [ContentProperty("Columns")]
@@ -273,11 +267,11 @@ namespace DevExpress.Xpf.Grid
             TreeListView view = View;
             string expandField = view?.ExpandStateFieldName;
             var evaluators = new Dictionary<Type, ExpressionEvaluator>();
-            void Add(IEnumerable items, TreeListNode parent, List<TreeListNode> into)
+            void Add(IEnumerable items, List<TreeListNode> into)
             {
                 foreach (object item in items)
                 {
-                    var node = new TreeListNode(item, parent, OnNodeExpanded);
+                    var node = new TreeListNode(item, OnNodeExpanded);
                     if (!(view?.RaiseCustomNodeFilter(node, () => Fits(item, evaluators)) ?? Fits(item, evaluators)))
                         continue;
                     if (!string.IsNullOrEmpty(expandField))
@@ -295,11 +289,11 @@ namespace DevExpress.Xpf.Grid
                     if (children != null)
                     {
                         Watch(children);
-                        Add(children, node, node.Nodes);
+                        Add(children, node.Nodes);
                     }
                 }
             }
-            Add(source, null, _roots);
+            Add(source, _roots);
             return _nodes.Select(n => n.Content).ToList();
         }
 
@@ -324,15 +318,13 @@ namespace DevExpress.Xpf.Grid
         private readonly Action<TreeListNode> _expandedChanged;
         private bool _isExpanded, _isSelected;
 
-        internal TreeListNode(object content, TreeListNode parentNode, Action<TreeListNode> expandedChanged)
+        internal TreeListNode(object content, Action<TreeListNode> expandedChanged)
         {
             Content = content;
-            ParentNode = parentNode;
             _expandedChanged = expandedChanged;
         }
 
         public object Content { get; }
-        public TreeListNode ParentNode { get; }
         /// <summary>Child nodes that pass the filter.</summary>
         public List<TreeListNode> Nodes { get; } = new List<TreeListNode>();
 

@@ -1,5 +1,5 @@
-// Stand-in for the DevExpress WPF tree list, written from this program's views: a tree list whose
-// TreeDerivationMode is HierarchicalDataTemplate takes an item's children from the ItemsSource
+// Stand-in for the DevExpress WPF tree list, written from this program's views: a tree list
+// (whose views set TreeDerivationMode HierarchicalDataTemplate) takes an item's children from the ItemsSource
 // binding path of the item's implicit HierarchicalDataTemplate (by its type or a base type) found
 // in the view's resources; "{Binding}" gives the item itself.
 using System;
@@ -9,7 +9,7 @@ using System.Windows.Data;
 
 namespace DevExpress.Xpf.Grid
 {
-    public enum TreeDerivationMode { ChildNodesSelector, HierarchicalDataTemplate }
+    public enum TreeDerivationMode { HierarchicalDataTemplate }
 
     public partial class TreeListView
     {

@@ -170,8 +170,7 @@ namespace DevExpress.Xpf.Grid
     {
         private static readonly DataTemplate NodeTemplate = CreateNodeTemplate();
         private static readonly Style NodeStyle = CreateNodeStyle();
-        private string _childNodesPath, _expandStateFieldName;
-        private IChildNodesSelector _childNodesSelector;
+        private string _expandStateFieldName;
         private bool _autoExpandAllNodes;
 
         public TreeListView() : base(typeof(TreeView))
@@ -180,9 +179,6 @@ namespace DevExpress.Xpf.Grid
 
         public TreeListControl TreeListControl => DataControl as TreeListControl;
 
-        /// <summary>Property path of an item's child items.</summary>
-        public string ChildNodesPath { get => _childNodesPath; set { _childNodesPath = value; DataControl?.RefreshData(); } }
-        public IChildNodesSelector ChildNodesSelector { get => _childNodesSelector; set { _childNodesSelector = value; DataControl?.RefreshData(); } }
         /// <summary>Boolean property of an item that holds its node's expanded state, both ways.</summary>
         public string ExpandStateFieldName { get => _expandStateFieldName; set { _expandStateFieldName = value; DataControl?.RefreshData(); } }
         public bool AutoExpandAllNodes { get => _autoExpandAllNodes; set { _autoExpandAllNodes = value; DataControl?.RefreshData(); } }
@@ -198,8 +194,7 @@ namespace DevExpress.Xpf.Grid
             return e.Handled ? e.Visible : fits();
         }
 
-        internal IEnumerable ChildrenOf(object item) =>
-            TreeDerivationMode == TreeDerivationMode.HierarchicalDataTemplate ? TemplateChildrenOf(item) : ChildNodesSelector?.SelectChildren(item) ?? (string.IsNullOrEmpty(ChildNodesPath) ? null : DataControlBase.GetFieldValue(item, ChildNodesPath) as IEnumerable);
+        internal IEnumerable ChildrenOf(object item) => TemplateChildrenOf(item);
 
         internal override IEnumerable RowsForHost() => TreeListControl?.RootNodes;
 
@@ -251,7 +246,6 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty VisibleProperty = Dp.Reg<BaseColumn, bool>("Visible", true);
         private ColumnSortOrder _sortOrder;
         private ColumnSortMode _sortMode;
-        private int _sortIndex;
 
         internal DataControlBase Owner { get; set; }
 
@@ -267,7 +261,6 @@ namespace DevExpress.Xpf.Grid
         public bool AllowResizing { get; set; } = true;
         public Style CellStyle { get; set; }
         public ColumnSortOrder SortOrder { get => _sortOrder; set { _sortOrder = value; Owner?.RefreshData(); } }
-        public int SortIndex { get => _sortIndex; set { _sortIndex = value; Owner?.RefreshData(); } }
         public ColumnSortMode SortMode { get => _sortMode; set { _sortMode = value; Owner?.RefreshData(); } }
     }
 
@@ -324,14 +317,6 @@ namespace DevExpress.Xpf.Grid
 
     public class SelectedItemChangedEventArgs : EventArgs
     {
-        public SelectedItemChangedEventArgs(object oldItem, object newItem)
-        {
-            OldItem = oldItem;
-            NewItem = newItem;
-        }
-
-        public object OldItem { get; }
-        public object NewItem { get; }
     }
 
     public class CellValueChangedEventArgs : EventArgs
@@ -347,14 +332,12 @@ namespace DevExpress.Xpf.Grid
 
     public class CustomColumnSortEventArgs : EventArgs
     {
-        public CustomColumnSortEventArgs(DataControlBase source, BaseColumn column, int listSourceRowIndex1, int listSourceRowIndex2, object value1, object value2, ColumnSortOrder sortOrder)
+        public CustomColumnSortEventArgs(DataControlBase source, BaseColumn column, int listSourceRowIndex1, int listSourceRowIndex2, ColumnSortOrder sortOrder)
         {
             Source = source;
             Column = column;
             ListSourceRowIndex1 = listSourceRowIndex1;
             ListSourceRowIndex2 = listSourceRowIndex2;
-            Value1 = value1;
-            Value2 = value2;
             SortOrder = sortOrder;
         }
 
@@ -362,8 +345,6 @@ namespace DevExpress.Xpf.Grid
         public BaseColumn Column { get; }
         public int ListSourceRowIndex1 { get; }
         public int ListSourceRowIndex2 { get; }
-        public object Value1 { get; }
-        public object Value2 { get; }
         public ColumnSortOrder SortOrder { get; }
         public int Result { get; set; }
         public bool Handled { get; set; }
