@@ -20,7 +20,8 @@ namespace ESRI.ArcGIS.Client
 
 	/// <summary>
 	/// The map control. It draws nothing: it keeps a centre and a resolution (map units per pixel), from which
-	/// Extent, Scale, ScreenToMap and MapToScreen follow for the control's size. It initializes the layers it is given.
+	/// Extent, Scale, ScreenToMap and MapToScreen follow for the control's last non-zero size, which it keeps while hidden.
+	/// It initializes the layers it is given.
 	/// Navigation is immediate (no animation); the wheel zooms.
 	/// </summary>
 	public class Map : Control
@@ -37,6 +38,7 @@ namespace ESRI.ArcGIS.Client
 		private double _cx, _cy, _resolution = double.NaN;
 		private Envelope _pendingExtent;
 		private Point? _pressed;
+		private Size _size;
 
 		public Map()
 		{
@@ -67,7 +69,7 @@ namespace ESRI.ArcGIS.Client
 			get
 			{
 				if (!HasExtent) return null;
-				double hw = _resolution * ActualWidth / 2, hh = _resolution * ActualHeight / 2;
+				double hw = _resolution * _size.Width / 2, hh = _resolution * _size.Height / 2;
 				return new Envelope(_cx - hw, _cy - hh, _cx + hw, _cy + hh) { SpatialReference = SpatialReference };
 			}
 		}
@@ -76,7 +78,7 @@ namespace ESRI.ArcGIS.Client
 		public event EventHandler<ExtentEventArgs> ExtentChanged;
 		public event EventHandler<MouseEventArgs> MouseClick;
 
-		private bool HasExtent => !double.IsNaN(_resolution) && ActualWidth > 0 && ActualHeight > 0;
+		private bool HasExtent => !double.IsNaN(_resolution) && _size.Width > 0 && _size.Height > 0;
 
 		private double Dpi => VisualTreeHelper.GetDpi(this).PixelsPerInchX;
 
@@ -92,18 +94,18 @@ namespace ESRI.ArcGIS.Client
 			return e == null ? new Point(double.NaN, double.NaN) : new Point((mapPoint.X - e.XMin) / _resolution, (e.YMax - mapPoint.Y) / _resolution);
 		}
 
-		/// <summary>Shows the whole geometry; a point or a zero-size box only pans.</summary>
+		/// <summary>Shows the whole geometry; a point or a zero-size box only pans; an empty box changes nothing.</summary>
 		public void ZoomTo(Geometry.Geometry geometry)
 		{
 			var e = geometry?.Extent;
-			if (e == null) return;
+			if (e == null || double.IsNaN(e.Width + e.Height)) return;
 			SpatialReference ??= geometry.SpatialReference ?? e.SpatialReference;
-			if (!(ActualWidth > 0 && ActualHeight > 0))
+			if (!(_size.Width > 0 && _size.Height > 0))
 			{
 				_pendingExtent = e;
 				return;
 			}
-			double res = Math.Max(e.Width / ActualWidth, e.Height / ActualHeight);
+			double res = Math.Max(e.Width / _size.Width, e.Height / _size.Height);
 			var c = e.GetCenter();
 			Navigate(c.X, c.Y, res > 0 ? res : double.IsNaN(_resolution) ? 1 : _resolution);
 		}
@@ -111,7 +113,7 @@ namespace ESRI.ArcGIS.Client
 		public void PanTo(Geometry.Geometry geometry)
 		{
 			var e = geometry?.Extent;
-			if (e == null) return;
+			if (e == null || double.IsNaN(e.Width + e.Height)) return;
 			if (!HasExtent) { ZoomTo(geometry); return; }
 			var c = e.GetCenter();
 			Navigate(c.X, c.Y, _resolution);
@@ -147,12 +149,14 @@ namespace ESRI.ArcGIS.Client
 		protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
 		{
 			base.OnRenderSizeChanged(sizeInfo);
+			if (!(sizeInfo.NewSize.Width > 0 && sizeInfo.NewSize.Height > 0)) return;
+			Size old = _size;
+			_size = sizeInfo.NewSize;
 			var pending = _pendingExtent;
 			_pendingExtent = null;
 			if (pending != null) ZoomTo(pending);
 			else if (HasExtent)
 			{
-				Size old = sizeInfo.PreviousSize;
 				double hw = _resolution * old.Width / 2, hh = _resolution * old.Height / 2;
 				RaiseExtent(old.Width > 0 && old.Height > 0 ? new Envelope(_cx - hw, _cy - hh, _cx + hw, _cy + hh) { SpatialReference = SpatialReference } : null);
 			}
@@ -171,6 +175,7 @@ namespace ESRI.ArcGIS.Client
 		protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
 		{
 			base.OnMouseLeftButtonDown(e);
+			Focus();
 			_pressed = e.GetPosition(this);
 		}
 
