@@ -86,7 +86,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Additional
 				// URL.
 				var destination = await _geometryService.ProjectPointFromSJTSKToWGS84Async(point);
 
-				Process.Start(string.Format(GoogleStreetViewURL, destination.Y.ToString(_coordinateFormatter), destination.X.ToString(_coordinateFormatter)));
+				Process.Start(new ProcessStartInfo(string.Format(GoogleStreetViewURL, destination.Y.ToString(_coordinateFormatter), destination.X.ToString(_coordinateFormatter))) { UseShellExecute = true });
 			}
 			catch(System.Exception ex)
 			{
