@@ -36,6 +36,8 @@ namespace Welnevel.Ted.Editor.Widgets.Changesets
         private DelegateCommand _startManagerCommand;
         private int? _lastChangesetId;
         private bool _isOpeningClosingChangeset;
+        // Held here: a watcher that nothing references is collected and stops raising events.
+        private FileSystemWatcher _dirWatcher;
 
         private CancellationTokenSource _projectOpeningCancellationTokenSource;
         private readonly IProjectManager _projectManager;
@@ -84,7 +86,7 @@ namespace Welnevel.Ted.Editor.Widgets.Changesets
             // share that appears later is not watched until the panel is recreated.
             if (Directory.Exists(WorkingDirectoryUncPath))
             {
-                FileSystemWatcher dirWatcher = new FileSystemWatcher(WorkingDirectoryUncPath);
+                FileSystemWatcher dirWatcher = _dirWatcher = new FileSystemWatcher(WorkingDirectoryUncPath);
 
                 dirWatcher.Created += fileSystemWatcher_CreatedOrDeleted;
                 dirWatcher.Deleted += fileSystemWatcher_CreatedOrDeleted;
