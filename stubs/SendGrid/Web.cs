@@ -3,8 +3,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http.Headers;
-using System.Text;
 using SendGrid.Helpers.Mail;
 
 namespace SendGrid
@@ -19,8 +17,8 @@ namespace SendGrid
         }
 
         /// <summary>
-        /// Sends the message through the SendGrid v3 mail API, authenticated with the credential's
-        /// user name and key, and waits for the answer; a refused message throws.
+        /// Sends the message through the SendGrid v3 mail API, with the credential's password as the
+        /// API key (a Bearer token), and waits for the answer; a refused message throws.
         /// </summary>
         public void Deliver(SendGridMessage message)
         {
@@ -32,8 +30,7 @@ namespace SendGrid
             };
             mail.AddTos(message.To.Select(ToEmailAddress).ToList());
 
-            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes(_credential.UserName + ":" + _credential.Password));
-            var client = new SendGridClient(new SendGridClientOptions { Auth = new AuthenticationHeaderValue("Basic", token) });
+            var client = new SendGridClient(_credential.Password);
             var response = client.SendEmailAsync(mail).GetAwaiter().GetResult();
             if (!response.IsSuccessStatusCode)
             {
