@@ -172,7 +172,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
                         }
                     }
 
-                    var geometry = (Polyline)feature.Geometry;
+                    var geometry = (Polyline)feature.Geometry.Clone();
                     if (newVertices.Count > 0)
                     {
                         var tests = layerHeights.Concat(newVertices).ToList();
@@ -208,11 +208,11 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
                                 }
                             }
                         }
-                    }
 
-                    // Paths are flattened into one list, so path boundaries are not kept in the
-                    // result.
-                    yield return Tuple.Create(layer.TocLayerViewModel, feature, geometry.Paths.SelectMany(x => x).ToList() as IList<MapPoint>);
+                        // Paths are flattened into one list, so path boundaries are not kept in the
+                        // result.
+                        yield return Tuple.Create(layer.TocLayerViewModel, feature, geometry.Paths.SelectMany(x => x).ToList() as IList<MapPoint>);
+                    }
                 }
             }
         }
