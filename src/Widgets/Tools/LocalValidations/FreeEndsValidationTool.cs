@@ -57,7 +57,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
             {
                 foreach (var feature in ((TedFeatureLayer)tocLayer.TedLayer).Features.Where(x => !x.IsDeleted))
                 {
-                    var polyline = (Polyline)feature.Geometry;
+                    var polyline = (Polyline)feature.Geometry.Clone();
                     var ends = GetPolylineEnds(polyline);
                     // Closed polylines have no free ends and are skipped whole.
                     if (GeometryUtils.IsPolylineClosed(polyline))
@@ -73,7 +73,8 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
                             continue;
                         }
 
-                        // Without 3D, Z is dropped from the end so later copies carry no height.
+                        // Without 3D, Z is dropped from the end; the polyline is a copy, so the
+                        // feature keeps its heights.
                         if (!_validateIn3D)
                         {
                             end.HasZ = false;
