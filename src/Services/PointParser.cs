@@ -28,7 +28,7 @@ namespace Welnevel.Ted.Editor.Services
             int z = Array.FindIndex(header, name => name.Equals("z", StringComparison.OrdinalIgnoreCase));
             if (x < 0 || y < 0)
             {
-                errors.Add(Messages.M012);
+                errors.Add(ImportTexts.NeedsXAndY);
                 return new PointParsingResult();
             }
 
@@ -54,7 +54,7 @@ namespace Welnevel.Ted.Editor.Services
                     if (numeric && !double.TryParse(cell, integer ? NumberStyles.Integer : NumberStyles.Float, CultureInfo.InvariantCulture, out number))
                     {
                         errors.Add(cell.Contains(",") ? string.Format(Messages.M009, cell, row.Number, column + 1)
-                            : string.Format(Messages.M010, cell, row.Number, column + 1, integer ? "0" : "0.00"));
+                            : string.Format(ImportTexts.InvalidValue, cell, row.Number, column + 1, integer ? "0" : "0.00"));
                         valid = false;
                     }
                     else if (field?.Type == Field.FieldType.String && cell.Length > field.Length)

@@ -77,7 +77,7 @@ namespace Welnevel.Ted.Editor.Widgets.ImportCoordinates
             var inside = points.Where(x => editArea == null || editArea.IsVertexInside(x.Point)).ToList();
             if (!points.Any())
             {
-                _messageBoxServiceFactory().ShowWarning(Messages.M013);
+                _messageBoxServiceFactory().ShowWarning(ImportTexts.NoPointSelected);
                 return;
             }
             if (!inside.Any())
@@ -98,7 +98,7 @@ namespace Welnevel.Ted.Editor.Widgets.ImportCoordinates
                 _projectManager.CurrentProject.TargetLayer);
             Preview = null;
             RaisePropertyChanged(() => Preview);
-            _messageBoxServiceFactory().ShowInfo(Messages.M011);
+            _messageBoxServiceFactory().ShowInfo(ImportTexts.Completed);
         }
     }
 }
