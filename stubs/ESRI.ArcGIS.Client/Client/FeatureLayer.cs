@@ -20,7 +20,8 @@ namespace ESRI.ArcGIS.Client
 	/// </summary>
 	public class FeatureLayer : GraphicsLayer, ILegendSupport
 	{
-		private readonly List<Graphic> _added = new List<Graphic>();
+		private readonly HashSet<Graphic> _edited = new HashSet<Graphic>();
+		private readonly List<Graphic> _removed = new List<Graphic>();
 		private IRenderer _renderer;
 
 		public FeatureLayer()
@@ -40,7 +41,7 @@ namespace ESRI.ArcGIS.Client
 		public FeatureLayerInfo LayerInfo { get; set; }
 		public bool RendererTakesPrecedence { get; set; } = true;
 		public int SelectionCount => Graphics.Count(g => g.Selected);
-		public bool HasEdits { get; private set; }
+		public bool HasEdits => _edited.Count > 0 || _removed.Count > 0;
 
 		public IRenderer Renderer
 		{
@@ -67,28 +68,22 @@ namespace ESRI.ArcGIS.Client
 			: !IsInitialized || InitializationFailure != null ? new InvalidOperationException($"Layer '{DisplayName}' is not initialized.")
 			: null;
 
-		/// <summary>Stores the edits; new features get the object and global ids the layer info names.</summary>
+		/// <summary>Stores the graphics added or changed and those removed since the last save; returns why it could not, or null.</summary>
+		protected virtual Exception StoreEdits(IList<Graphic> edited, IList<Graphic> removed) => null;
+
+		/// <summary>Stores the edits; a failure keeps them for the next save.</summary>
 		public void SaveEdits()
 		{
 			Post(() =>
 			{
-				var error = GetSaveFailure();
+				var error = GetSaveFailure() ?? StoreEdits(_edited.ToList(), _removed.ToList());
 				if (error != null)
 				{
 					SaveEditsFailed?.Invoke(this, new TaskFailedEventArgs(error));
 					return;
 				}
-				var oid = LayerInfo.ObjectIdField;
-				var gid = LayerInfo.GlobalIdField;
-				foreach (var g in _added.Where(Graphics.Contains))
-				{
-					if (oid != null && (!g.Attributes.TryGetValue(oid, out var id) || id == null))
-						g.Attributes[oid] = Graphics.Select(x => x.Attributes.TryGetValue(oid, out var v) && v != null ? Convert.ToInt32(v) : 0).Max() + 1;
-					if (gid != null && (!g.Attributes.TryGetValue(gid, out var guid) || guid == null))
-						g.Attributes[gid] = Guid.NewGuid().ToString("B").ToUpperInvariant();
-				}
-				_added.Clear();
-				HasEdits = false;
+				_edited.Clear();
+				_removed.Clear();
 				EndSaveEdits?.Invoke(this, new EndEditEventArgs());
 			});
 		}
@@ -111,22 +106,24 @@ namespace ESRI.ArcGIS.Client
 			{
 				g.AttributeValueChanged -= Graphic_Changed;
 				g.PropertyChanged -= Graphic_PropertyChanged;
-				_added.Remove(g);
+				_edited.Remove(g);
+				if (IsInitialized) _removed.Add(g);
 			}
 			foreach (Graphic g in e.NewItems ?? new Graphic[0])
 			{
 				g.AttributeValueChanged += Graphic_Changed;
 				g.PropertyChanged += Graphic_PropertyChanged;
-				if (IsInitialized) _added.Add(g);
+				if (!IsInitialized) continue;
+				_removed.Remove(g);
+				_edited.Add(g);
 			}
-			if (IsInitialized) HasEdits = true;
 		}
 
-		private void Graphic_Changed(object sender, DictionaryChangedEventArgs e) => HasEdits = true;
+		private void Graphic_Changed(object sender, DictionaryChangedEventArgs e) => _edited.Add((Graphic)sender);
 
 		private void Graphic_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
-			if (e.PropertyName == nameof(Graphic.Geometry)) HasEdits = true;
+			if (e.PropertyName == nameof(Graphic.Geometry)) _edited.Add((Graphic)sender);
 		}
 	}
 }

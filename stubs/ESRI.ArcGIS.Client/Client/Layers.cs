@@ -34,7 +34,7 @@ namespace ESRI.ArcGIS.Client
 			Initialized?.Invoke(this, EventArgs.Empty);
 		}
 
-		/// <summary>Why the layer cannot start, or null.</summary>
+		/// <summary>Starts the layer, loading what it shows; returns why it cannot start, or null.</summary>
 		protected virtual Exception GetInitializationFailure() => null;
 
 		/// <summary>Runs the action on the caller's synchronization context when there is one, else at once.</summary>

@@ -4,7 +4,7 @@ using ESRI.ArcGIS.Client.Tasks;
 
 namespace ESRI.ArcGIS.Client.FeatureService
 {
-	/// <summary>What a feature service tells of its layer; a local layer with no package read starts with none of it.</summary>
+	/// <summary>What a feature service tells of its layer.</summary>
 	public class FeatureLayerInfo
 	{
 		public List<Field> Fields { get; set; } = new List<Field>();
