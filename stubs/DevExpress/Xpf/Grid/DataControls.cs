@@ -64,7 +64,10 @@ namespace DevExpress.Xpf.Grid
                     _unhook.ForEach(a => a());
                     _unhook.Clear();
                     Watch(ItemsSource);
+                    bool shown = _rows.Contains(SelectedItem);
                     _rows = BuildRows(ItemsSource as IEnumerable ?? Array.Empty<object>());
+                    // A selected row that the rebuild drops is no longer selected, as in a grid.
+                    if (shown && !_rows.Contains(SelectedItem)) SelectedItem = null;
                 }
                 return _rows;
             }
