@@ -1,7 +1,8 @@
 // Stand-in for the DevExpress WPF grid and tree list, written from this program's calls. Plain WPF:
-// the control shows its view, the view lists the rows (grid: list box, tree list: tree view) without
-// cells; the rows are the source items filtered by FilterCriteria (and, in a tree, by the view's
-// CustomNodeFilter) and sorted by the columns' SortOrder. Row handle k is the k-th of these rows.
+// the control shows its view (a grid, under a row of its columns' headers), the view lists the rows
+// (grid: list box, tree list: tree view); the rows are the source items filtered by FilterCriteria
+// (and, in a tree, by the view's CustomNodeFilter) and sorted by the columns' SortOrder. Row handle k
+// is the k-th of these rows.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,6 +12,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Markup;
 using DevExpress.Data.Filtering;
 using DevExpress.Data.Filtering.Helpers;
@@ -197,14 +199,41 @@ namespace DevExpress.Xpf.Grid
     [ContentProperty("Columns")]
     public class GridControl : DataControlBase
     {
+        public static readonly DependencyProperty ColumnsSourceProperty = Dp.Reg<GridControl, IEnumerable>("ColumnsSource", null, (c, e) =>
+        {
+            if (e.OldValue is INotifyCollectionChanged old) old.CollectionChanged -= c.GenerateColumns;
+            if (e.NewValue is INotifyCollectionChanged source) source.CollectionChanged += c.GenerateColumns;
+            c.GenerateColumns(null, null);
+        });
+        public static readonly DependencyProperty ColumnGeneratorTemplateProperty = Dp.Reg<GridControl, DataTemplate>("ColumnGeneratorTemplate", null, (c, e) => c.GenerateColumns(null, null));
+
         public GridControl()
         {
             DataController = new GridDataController(this);
             Columns.CollectionChanged += OnColumnsChanged;
             View = new TableView();
+
+            // Above the view, a header row: each column's header at the column's width.
+            var header = new FrameworkElementFactory(typeof(TextBlock));
+            header.SetBinding(TextBlock.TextProperty, new Binding(nameof(BaseColumn.Header)));
+            header.SetBinding(WidthProperty, new Binding(nameof(BaseColumn.ActualWidth)));
+            var panel = new FrameworkElementFactory(typeof(StackPanel));
+            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            var headers = new FrameworkElementFactory(typeof(ItemsControl));
+            headers.SetValue(DockPanel.DockProperty, Dock.Top);
+            headers.SetValue(ItemsControl.ItemsSourceProperty, Columns);
+            headers.SetValue(ItemsControl.ItemTemplateProperty, new DataTemplate { VisualTree = header });
+            headers.SetValue(ItemsControl.ItemsPanelProperty, new ItemsPanelTemplate(panel));
+            var layout = new FrameworkElementFactory(typeof(DockPanel));
+            layout.AppendChild(headers);
+            layout.AppendChild(Template.VisualTree);
+            Template = new ControlTemplate(typeof(GridControl)) { VisualTree = layout };
         }
 
         public ObservableCollection<GridColumn> Columns { get; } = new ObservableCollection<GridColumn>();
+        /// <summary>Items each giving a column through ColumnGeneratorTemplate, as the column's DataContext.</summary>
+        public IEnumerable ColumnsSource { get => (IEnumerable)GetValue(ColumnsSourceProperty); set => SetValue(ColumnsSourceProperty, value); }
+        public DataTemplate ColumnGeneratorTemplate { get => (DataTemplate)GetValue(ColumnGeneratorTemplateProperty); set => SetValue(ColumnGeneratorTemplateProperty, value); }
         public GridDataController DataController { get; }
         public GridViewBase View { get => (GridViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
 
@@ -212,6 +241,18 @@ namespace DevExpress.Xpf.Grid
         public event EventHandler<CustomColumnSortEventArgs> CustomColumnSort;
 
         internal override IEnumerable<BaseColumn> ColumnsCore => Columns;
+
+        private void GenerateColumns(object sender, EventArgs e)
+        {
+            while (Columns.Count > 0) Columns.RemoveAt(Columns.Count - 1);
+            if (ColumnGeneratorTemplate == null) return;
+            foreach (object item in ColumnsSource ?? Array.Empty<object>())
+            {
+                var column = (GridColumn)ColumnGeneratorTemplate.LoadContent();
+                column.DataContext = item;
+                Columns.Add(column);
+            }
+        }
 
         internal override List<object> BuildRows(IEnumerable source)
         {

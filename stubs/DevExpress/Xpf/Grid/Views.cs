@@ -1,6 +1,7 @@
 // Stand-in for the DevExpress WPF grid views, columns and event args, written from this program's
 // calls. A view lists its control's rows (a row without a template of its own shows its columns'
-// values; no in-place editors, no drag and drop); it raises
+// values, a row template shows them where it holds a RowControl; no in-place editors, no drag and
+// drop); it raises
 // RowDoubleClick with the row and the column under the mouse, taking the visible columns side by side
 // at their widths.
 using System;
@@ -144,17 +145,39 @@ namespace DevExpress.Xpf.Grid
                 {
                     if (_view.TryFindResource(new DataTemplateKey(type)) is DataTemplate) return null;
                 }
-                var cells = new FrameworkElementFactory(typeof(StackPanel));
-                cells.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-                foreach (BaseColumn column in _view.DataControl.ColumnsCore.Where(c => c.Visible).OrderBy(c => c.VisibleIndex))
-                {
-                    var cell = new FrameworkElementFactory(typeof(TextBlock));
-                    cell.SetBinding(TextBlock.TextProperty, new Binding(column.FieldName));
-                    cell.SetValue(WidthProperty, column.ActualWidth);
-                    cells.AppendChild(cell);
-                }
-                return new DataTemplate { VisualTree = cells };
+                return _view.CellsTemplate();
             }
+        }
+
+        internal DataTemplate CellsTemplate()
+        {
+            var cells = new FrameworkElementFactory(typeof(StackPanel));
+            cells.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            foreach (BaseColumn column in DataControl.ColumnsCore.Where(c => c.Visible).OrderBy(c => c.VisibleIndex))
+            {
+                var cell = new FrameworkElementFactory(typeof(TextBlock));
+                cell.SetBinding(TextBlock.TextProperty, new Binding(column.FieldName));
+                cell.SetValue(WidthProperty, column.ActualWidth);
+                cells.AppendChild(cell);
+            }
+            return new DataTemplate { VisualTree = cells };
+        }
+    }
+
+    /// <summary>In a row's own template: the row's cells, as a row with no template of its own shows them.</summary>
+    public class RowControl : ContentControl
+    {
+        public RowControl()
+        {
+            Loaded += (s, e) =>
+            {
+                DependencyObject view = this;
+                while (view != null && !(view is GridViewBase)) view = VisualTreeHelper.GetParent(view);
+                if (!(view is GridViewBase grid) || grid.DataControl == null) return;
+                // The template first: with no template, the row would take its own template again.
+                ContentTemplate = grid.CellsTemplate();
+                SetBinding(ContentProperty, new Binding());
+            };
         }
     }
 
@@ -248,6 +271,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty WidthProperty = Dp.Reg<BaseColumn, double>("Width", double.NaN,
             (c, e) => c.SetValue(ActualWidthKey, double.IsNaN(c.Width) ? DefaultWidth : c.Width));
         public static readonly DependencyProperty HeaderProperty = Dp.Reg<BaseColumn, object>("Header");
+        public static readonly DependencyProperty FieldNameProperty = Dp.Reg<BaseColumn, string>("FieldName", null, (c, e) => c.Owner?.RefreshData());
         public static readonly DependencyProperty VisibleProperty = Dp.Reg<BaseColumn, bool>("Visible", true);
         private ColumnSortOrder _sortOrder;
         private ColumnSortMode _sortMode;
@@ -259,7 +283,7 @@ namespace DevExpress.Xpf.Grid
         public double ActualWidth => (double)GetValue(ActualWidthProperty);
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
-        public string FieldName { get; set; }
+        public string FieldName { get => (string)GetValue(FieldNameProperty); set => SetValue(FieldNameProperty, value); }
         public int VisibleIndex { get; set; } = -1;
         public bool ShowInColumnChooser { get; set; } = true;
         public bool AllowFocus { get; set; } = true;
