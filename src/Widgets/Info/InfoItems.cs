@@ -22,8 +22,8 @@ namespace Welnevel.Ted.Editor.Widgets.Info
         protected InfoItem(TocItemViewModel tocItem)
         {
             TocItem = tocItem;
-            // Bound OneTime to TreeViewItem.IsExpanded, so every node starts expanded and later
-            // user collapse is not pushed back.
+            // The tree list's expand state field; with no public setter, every node starts
+            // expanded and later user collapse is not pushed back.
             ShowChildren = true;
         }
     }
