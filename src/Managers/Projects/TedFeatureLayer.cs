@@ -97,11 +97,10 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 		{
 			get
 			{
-				// A graphic with no deletor key at all would make this lookup throw. The IsEmpty
-				// checks below handle that case with ContainsKey.
+				// A graphic with no deletor key counts as not deleted, as in the IsEmpty checks below.
 				if (!ShowingDeletedFeatures)
 				{
-					return _featureLayer.Graphics.Count(feature => feature.Attributes[DeletorFieldName] == null);
+					return _featureLayer.Graphics.Count(feature => !feature.Attributes.ContainsKey(DeletorFieldName) || feature.Attributes[DeletorFieldName] == null);
 				}
 
 				return _featureLayer.Graphics.Count;

@@ -1,4 +1,9 @@
+using System;
 using System.Configuration;
+using System.IO;
+using NLog;
+using NLog.Config;
+using NLog.Targets;
 using Welnevel.Ted.Editor.Helpers;
 using Xunit;
 
@@ -15,6 +20,17 @@ namespace Welnevel.Ted.Editor.Tests.Helpers
             {
                 Assert.False(ConfigurationHelper.GetBool(key));
             }
+        }
+
+        [Fact]
+        public void TheErrorMailCarriesTheException()
+        {
+            var configuration = new XmlLoggingConfiguration(Path.Combine(AppContext.BaseDirectory, "Shipped", "NLog.config"));
+            var mail = (TargetWithLayout)configuration.FindTargetByName("sendGrid");
+            Assert.IsType<SendGridTarget>(mail);
+
+            var body = mail.Layout.Render(LogEventInfo.Create(LogLevel.Fatal, "App", new InvalidOperationException("disk full"), null, "Unhandled exception"));
+            Assert.Contains("System.InvalidOperationException: disk full", body);
         }
 
         [Fact]

@@ -85,6 +85,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Editors {
         }
 
         protected override void DeactivateCore() {
+            ResetTool();
             MapControl.Map.MouseMove -= Map_MouseMove;
             MapControl.Map.MouseClick -= Map_MouseClick;
             MapControl.Map.MouseRightButtonDown -= Map_MouseRightButtonDown;

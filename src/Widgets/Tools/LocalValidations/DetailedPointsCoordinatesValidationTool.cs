@@ -153,12 +153,11 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
                             Math.Abs(v.X - referencePoint.X) < 0.01 && Math.Abs(v.Y - referencePoint.Y) < 0.01).ToArray();
                         for (int i = 0; i < mapPoints.Length; i++)
                         {
-                            // Only the first height of the reference set is compared, and against
-                            // the Z of every control vertex of the feature. One match anywhere
-                            // suppresses new vertices for this point.
-                            var containsSameHeight = controlVerticesHeights.Any(v =>
-                                Math.Abs(v.Key.Z - referencePointsAndHeights[mapPoints[i]].First()) <
-                                0.01);
+                            // Only the first height of the reference set is compared, against the
+                            // Z of the control vertex at this point.
+                            var containsSameHeight =
+                                Math.Abs(controlVertexHeights.Value - referencePointsAndHeights[mapPoints[i]].First()) <
+                                0.01;
 
                             if (!containsSameHeight)
                             {
