@@ -93,12 +93,16 @@ namespace ESRI.ArcGIS.Client
 			var labels = Renderer switch
 			{
 				SimpleRenderer _ => new[] { DisplayName },
-				ClassBreaksRenderer c => c.Classes.Select(i => i.Label),
-				UniqueValueRenderer u => u.Infos.Select(i => i.Value?.ToString()),
+				ClassBreaksRenderer c => c.Classes.Select(i => i.Label).Concat(DefaultSymbolLabel(c.DefaultSymbol)),
+				UniqueValueRenderer u => u.Infos.Select(i => i.Value?.ToString()).Concat(DefaultSymbolLabel(u.DefaultSymbol)),
 				_ => Enumerable.Empty<string>()
 			};
 			callback(new LayerLegendInfo { LayerName = DisplayName, LegendItemInfos = labels.Select(l => new LegendItemInfo { Label = l }).ToArray() });
 		}
+
+		/// <summary>A renderer's default symbol is listed after its classes, labelled as a simple renderer's entry.</summary>
+		private IEnumerable<string> DefaultSymbolLabel(Symbols.Symbol defaultSymbol) =>
+			defaultSymbol == null ? Enumerable.Empty<string>() : new[] { DisplayName };
 
 		private void Graphics_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{

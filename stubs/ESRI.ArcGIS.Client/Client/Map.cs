@@ -22,7 +22,7 @@ namespace ESRI.ArcGIS.Client
 	/// The map control. It draws nothing: it keeps a centre and a resolution (map units per pixel), from which
 	/// Extent, Scale, ScreenToMap and MapToScreen follow for the control's last non-zero size, which it keeps while hidden.
 	/// It initializes the layers it is given.
-	/// Navigation is immediate (no animation); the wheel zooms.
+	/// Navigation is immediate (no animation), and a map not laid out yet is laid out first; the wheel zooms.
 	/// </summary>
 	public class Map : Control
 	{
@@ -100,6 +100,8 @@ namespace ESRI.ArcGIS.Client
 			var e = geometry?.Extent;
 			if (e == null || double.IsNaN(e.Width + e.Height)) return;
 			SpatialReference ??= geometry.SpatialReference ?? e.SpatialReference;
+			// A map shown just now is laid out first, so that it has its extent when the call returns.
+			if (!(_size.Width > 0 && _size.Height > 0)) UpdateLayout();
 			if (!(_size.Width > 0 && _size.Height > 0))
 			{
 				_pendingExtent = e;

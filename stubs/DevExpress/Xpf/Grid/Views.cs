@@ -1,7 +1,7 @@
 // Stand-in for the DevExpress WPF grid views, columns and event args, written from this program's
 // calls. A view lists its control's rows (a row without a template of its own shows its columns'
-// values, a row template shows them where it holds a RowControl; no in-place editors, no drag and
-// drop); it raises
+// values, a row template shows them where it holds a RowControl; a column whose AllowEditing is True
+// edits its cells in place; no drag and drop); it raises
 // RowDoubleClick with the row and the column under the mouse, taking the visible columns side by side
 // at their widths.
 using System;
@@ -11,9 +11,11 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using DevExpress.Utils;
 using DevExpress.Xpf.Grid.TreeList;
 
 namespace DevExpress.Xpf.Grid
@@ -37,10 +39,13 @@ namespace DevExpress.Xpf.Grid
         public Style RowStyle { get; set; }
 
         public event EventHandler<RowDoubleClickEventArgs> RowDoubleClick;
-#pragma warning disable CS0067 // in-place editing raises these; the stand-in opens no editors
+#pragma warning disable CS0067 // the stand-in's editors are always open; none is asked for
         public event EventHandler<ShowingEditorEventArgs> ShowingEditor;
-        public event EventHandler<CellValueChangedEventArgs> CellValueChanging;
 #pragma warning restore CS0067
+        public event EventHandler<CellValueChangedEventArgs> CellValueChanging;
+
+        /// <summary>The binding of the cell the user is changing, while CellValueChanging runs.</summary>
+        internal BindingExpressionBase EditedCell { get; private set; }
 
         internal ItemsControl RowsHost { get; private set; }
 
@@ -81,6 +86,13 @@ namespace DevExpress.Xpf.Grid
             FrameworkElement container = RowContainerOf(e.OriginalSource as DependencyObject);
             BaseColumn column = container == null ? null : ColumnAt(e.GetPosition(container).X);
             RowDoubleClick?.Invoke(this, new RowDoubleClickEventArgs(CreateHitInfo(RowHandleOf(container), column), e.ChangedButton));
+        }
+
+        internal void RaiseCellValueChanging(BindingExpressionBase cell, BaseColumn column)
+        {
+            EditedCell = cell;
+            try { CellValueChanging?.Invoke(this, new CellValueChangedEventArgs(column)); }
+            finally { EditedCell = null; }
         }
 
         private void Sync(Action action)
@@ -145,22 +157,59 @@ namespace DevExpress.Xpf.Grid
                 {
                     if (_view.TryFindResource(new DataTemplateKey(type)) is DataTemplate) return null;
                 }
-                return _view.CellsTemplate();
+                return _view.CellsTemplate(item);
             }
         }
 
-        internal DataTemplate CellsTemplate()
+        internal DataTemplate CellsTemplate(object row)
         {
             var cells = new FrameworkElementFactory(typeof(StackPanel));
             cells.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
             foreach (BaseColumn column in DataControl.ColumnsCore.Where(c => c.Visible).OrderBy(c => c.VisibleIndex))
             {
-                var cell = new FrameworkElementFactory(typeof(TextBlock));
-                cell.SetBinding(TextBlock.TextProperty, new Binding(column.FieldName));
+                FrameworkElementFactory cell;
+                if (column.AllowEditing == DefaultBoolean.True)
+                {
+                    cell = Editor(column, DataControlBase.GetFieldValue(row, column.FieldName) is bool);
+                }
+                else
+                {
+                    cell = new FrameworkElementFactory(typeof(TextBlock));
+                    cell.SetBinding(TextBlock.TextProperty, new Binding(column.FieldName));
+                }
                 cell.SetValue(WidthProperty, column.ActualWidth);
                 cells.AppendChild(cell);
             }
             return new DataTemplate { VisualTree = cells };
+        }
+
+        /// <summary>
+        /// The in-place editor of a column that allows editing (a column left at Default stays
+        /// read-only): a check box for a yes/no field, else a text box. A change the user makes raises
+        /// CellValueChanging; the value reaches the row when the cell loses focus, or at once through
+        /// TableView.PostEditor.
+        /// </summary>
+        private FrameworkElementFactory Editor(BaseColumn column, bool isCheck)
+        {
+            var editor = new FrameworkElementFactory(isCheck ? typeof(CheckBox) : typeof(TextBox));
+            DependencyProperty value = isCheck ? ToggleButton.IsCheckedProperty : TextBox.TextProperty;
+            editor.SetBinding(value, new Binding(column.FieldName) { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus });
+            void Changed(object sender, RoutedEventArgs e)
+            {
+                // Without the focus, the change is the row's own value being shown.
+                var cell = (FrameworkElement)sender;
+                if (cell.IsKeyboardFocusWithin) RaiseCellValueChanging(BindingOperations.GetBindingExpressionBase(cell, value), column);
+            }
+            if (isCheck)
+            {
+                editor.AddHandler(ToggleButton.CheckedEvent, new RoutedEventHandler(Changed));
+                editor.AddHandler(ToggleButton.UncheckedEvent, new RoutedEventHandler(Changed));
+            }
+            else
+            {
+                editor.AddHandler(TextBoxBase.TextChangedEvent, new TextChangedEventHandler(Changed));
+            }
+            return editor;
         }
     }
 
@@ -175,7 +224,7 @@ namespace DevExpress.Xpf.Grid
                 while (view != null && !(view is GridViewBase)) view = VisualTreeHelper.GetParent(view);
                 if (!(view is GridViewBase grid) || grid.DataControl == null) return;
                 // The template first: with no template, the row would take its own template again.
-                ContentTemplate = grid.CellsTemplate();
+                ContentTemplate = grid.CellsTemplate(DataContext);
                 SetBinding(ContentProperty, new Binding());
             };
         }
@@ -183,10 +232,8 @@ namespace DevExpress.Xpf.Grid
 
     public class TableView : GridViewBase
     {
-        /// <summary>Nothing to post: the stand-in opens no in-place editors.</summary>
-        public void PostEditor()
-        {
-        }
+        /// <summary>Hands the value of the cell being changed to its row at once.</summary>
+        public void PostEditor() => EditedCell?.UpdateSource();
     }
 
     public partial class TreeListView : DataViewBase
@@ -268,6 +315,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty HeaderProperty = Dp.Reg<BaseColumn, object>("Header");
         public static readonly DependencyProperty FieldNameProperty = Dp.Reg<BaseColumn, string>("FieldName", null, (c, e) => c.Owner?.RefreshData());
         public static readonly DependencyProperty VisibleProperty = Dp.Reg<BaseColumn, bool>("Visible", true);
+        public static readonly DependencyProperty AllowEditingProperty = Dp.Reg<BaseColumn, DefaultBoolean>("AllowEditing", DefaultBoolean.Default);
         private ColumnSortOrder _sortOrder;
         private ColumnSortMode _sortMode;
 
@@ -281,7 +329,7 @@ namespace DevExpress.Xpf.Grid
         public int VisibleIndex { get; set; } = -1;
         public bool ShowInColumnChooser { get; set; } = true;
         public bool AllowFocus { get; set; } = true;
-        public bool AllowEditing { get; set; } = true;
+        public DefaultBoolean AllowEditing { get => (DefaultBoolean)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
         public bool AllowResizing { get; set; } = true;
         public Style CellStyle { get; set; }
         public ColumnSortOrder SortOrder { get => _sortOrder; set { _sortOrder = value; Owner?.RefreshData(); } }
@@ -345,6 +393,8 @@ namespace DevExpress.Xpf.Grid
 
     public class CellValueChangedEventArgs : EventArgs
     {
+        public CellValueChangedEventArgs(BaseColumn column) => Column = column;
+
         public BaseColumn Column { get; }
     }
 
