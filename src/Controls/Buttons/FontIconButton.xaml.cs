@@ -88,9 +88,10 @@ namespace Welnevel.Ted.Editor.Controls.Buttons
                 {
                     TbLabel.Margin = new Thickness(3, 0, 0, 0);
                 }
-                // Clears any saved hover brush, so a later leave does not put back a colour saved
-                // before this change.
-                _originalBrush = null;
+                // Clears any saved hover brush when the pointer is not over the button, so a later
+                // leave does not put back a colour saved before this change.
+                if (!IsMouseOver)
+                    _originalBrush = null;
             }
             else
             {
