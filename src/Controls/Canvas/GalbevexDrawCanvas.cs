@@ -141,11 +141,15 @@ namespace Welnevel.Ted.Editor.Controls.Canvas
         }
 
         /// <summary>
-        /// For Reset, OldItems is null, so the cleared items stay on the canvas and in the
-        /// dictionary; the null checks in the helpers only stop a crash.
+        /// For Reset, OldItems is null, so every tracked geometry is removed from the canvas and
+        /// the dictionary instead.
         /// </summary>
         private void CanvasGeometry_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                RemoveGeometryFromCanvas(new List<CanvasGeometry>(_geometries.Keys));
+            }
             RemoveGeometryFromCanvas(e.OldItems);
             AddGeometryToCanvas(e.NewItems);
         }
@@ -350,20 +354,32 @@ namespace Welnevel.Ted.Editor.Controls.Canvas
         {
             var lineEquation = GeometryUtils.GetLineEquationCoeficients(startLine, endLine);
             // Uses the line written as Item1*x + Item2*y = Item3, with y = 0; for a horizontal
-            // line Item1 is zero and the result is infinite.
+            // line Item1 is zero, so the start X is kept.
+            if (lineEquation.Item1 == 0)
+            {
+                return new Point(startLine.X, 0);
+            }
             return new Point(lineEquation.Item3 / lineEquation.Item1, 0);
         }
 
         private System.Windows.Point GetIntersectionWithYMaxAxis(Point startLine, Point endLine, double yMax)
         {
             var lineEquation = GeometryUtils.GetLineEquationCoeficients(startLine, endLine);
+            if (lineEquation.Item1 == 0)
+            {
+                return new Point(startLine.X, yMax);
+            }
             return new Point((lineEquation.Item3 - lineEquation.Item2 * yMax) / lineEquation.Item1, yMax);
         }
 
         private System.Windows.Point GetIntersectionWithYAxis(Point startLine, Point endLine)
         {
             var lineEquation = GeometryUtils.GetLineEquationCoeficients(startLine, endLine);
-            // Same form with x = 0; divides by Item2, which is zero for a vertical line.
+            // Same form with x = 0; Item2 is zero for a vertical line, so the start Y is kept.
+            if (lineEquation.Item2 == 0)
+            {
+                return new Point(0, startLine.Y);
+            }
             var y = lineEquation.Item3 / lineEquation.Item2;
             return new Point(0, y);
         }
@@ -371,6 +387,10 @@ namespace Welnevel.Ted.Editor.Controls.Canvas
         private System.Windows.Point GetIntersectionWithXMaxAxis(Point startLine, Point endLine, double xMax)
         {
             var lineEquation = GeometryUtils.GetLineEquationCoeficients(startLine, endLine);
+            if (lineEquation.Item2 == 0)
+            {
+                return new Point(xMax, startLine.Y);
+            }
             var y = (lineEquation.Item3 - lineEquation.Item1 * xMax) / lineEquation.Item2;
             return new Point(xMax, y);
         }
