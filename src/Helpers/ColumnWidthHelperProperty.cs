@@ -31,11 +31,14 @@ namespace Welnevel.Ted.Editor.Helpers
             // before the first resize.
             column.SetCurrentValue(WidthProperty, column.ActualWidth);
 
-            // Each change of IsEnabled adds another handler, including a change to false; nothing
-            // here removes one.
-            DependencyPropertyDescriptor
-                .FromProperty(BaseColumn.ActualWidthProperty, typeof(TreeListColumn))
-                .AddValueChanged(column, ActualWidthChanged);
+            // Any earlier handler is removed first; one is added back only when IsEnabled is true.
+            var descriptor = DependencyPropertyDescriptor
+                .FromProperty(BaseColumn.ActualWidthProperty, typeof(TreeListColumn));
+            descriptor.RemoveValueChanged(column, ActualWidthChanged);
+            if ((bool)e.NewValue)
+            {
+                descriptor.AddValueChanged(column, ActualWidthChanged);
+            }
         }
 
         private static void ActualWidthChanged(object sender, EventArgs args)
