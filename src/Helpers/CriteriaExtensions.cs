@@ -68,12 +68,13 @@ namespace Welnevel.Ted.Editor.Helpers
 
         public object Visit(JoinOperand theOperand)
         {
-            var newConditionOperator = theOperand.Condition.Accept(this) as CriteriaOperator;
-            var newAggregatedExpression = theOperand.AggregatedExpression.Accept(this) as CriteriaOperator;
+            var newConditionOperator = theOperand.Condition?.Accept(this) as CriteriaOperator;
+            var newAggregatedExpression = theOperand.AggregatedExpression?.Accept(this) as CriteriaOperator;
 
             // A join whose condition or aggregated expression touches the field is removed as a
-            // whole.
-            if (newConditionOperator == null || newAggregatedExpression == null)
+            // whole; an absent part, as in a plain count, stays absent.
+            if ((!ReferenceEquals(theOperand.Condition, null) && newConditionOperator == null)
+                || (!ReferenceEquals(theOperand.AggregatedExpression, null) && newAggregatedExpression == null))
             {
                 return null;
             }
@@ -98,13 +99,15 @@ namespace Welnevel.Ted.Editor.Helpers
 
         public object Visit(AggregateOperand theOperand)
         {
-            // The collection, condition and aggregated expression are all visited; a null
-            // collection property or absent condition throws before the check.
-            var newCollectionProperty = theOperand.CollectionProperty.Accept(this) as OperandProperty;
-            var newConditionOperator = theOperand.Condition.Accept(this) as CriteriaOperator;
-            var newAggregatedExpression = theOperand.AggregatedExpression.Accept(this) as CriteriaOperator;
+            // The collection, condition and aggregated expression are all visited; absent parts
+            // stay absent and only parts that refer to the field remove the aggregate.
+            var newCollectionProperty = theOperand.CollectionProperty?.Accept(this) as OperandProperty;
+            var newConditionOperator = theOperand.Condition?.Accept(this) as CriteriaOperator;
+            var newAggregatedExpression = theOperand.AggregatedExpression?.Accept(this) as CriteriaOperator;
 
-            if (newConditionOperator == null || newAggregatedExpression == null || newCollectionProperty == null)
+            if ((!ReferenceEquals(theOperand.Condition, null) && newConditionOperator == null)
+                || (!ReferenceEquals(theOperand.AggregatedExpression, null) && newAggregatedExpression == null)
+                || (!ReferenceEquals(theOperand.CollectionProperty, null) && newCollectionProperty == null))
             {
                 return null;
             }

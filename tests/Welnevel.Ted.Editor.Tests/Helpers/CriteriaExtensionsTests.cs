@@ -13,6 +13,8 @@ namespace Welnevel.Ted.Editor.Tests.Helpers
         public void RemoveCriteriaByFieldName_DropsEveryConditionOnTheFieldAndKeepsTheRest()
         {
             var name = new BinaryOperator("Name", "n");
+            var count = new BinaryOperator(new AggregateOperand(new OperandProperty("Parts"), null, default(Aggregate), null), new OperandValue(1), BinaryOperatorType.Equal);
+            var joinCount = new BinaryOperator(new JoinOperand("Part", new BinaryOperator("Name", "p"), default(Aggregate), null), new OperandValue(1), BinaryOperatorType.Equal);
             var filter = new GroupOperator(GroupOperatorType.And, new CriteriaOperator[]
             {
                 new BinaryOperator("IsSelected", true),
@@ -22,11 +24,14 @@ namespace Welnevel.Ted.Editor.Tests.Helpers
                 new InOperator(Selected, new[] { new OperandValue(1) }),
                 new InOperator(Code, new CriteriaOperator[] { Selected, new OperandValue("x") }),
                 name,
+                count,
+                joinCount,
+                new AggregateOperand(new OperandProperty("Parts"), null, default(Aggregate), new BinaryOperator("IsSelected", true)),
             });
 
             var result = filter.RemoveCriteriaByFieldName("IsSelected");
 
-            var expected = new GroupOperator(GroupOperatorType.And, new CriteriaOperator[] { new InOperator(Code, new[] { new OperandValue("x") }), name });
+            var expected = new GroupOperator(GroupOperatorType.And, new CriteriaOperator[] { new InOperator(Code, new[] { new OperandValue("x") }), name, count, joinCount });
             Assert.Equal(expected, result);
             Assert.Null(filter.RemoveCriteriaByFieldName(""));
         }
