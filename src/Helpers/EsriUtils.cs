@@ -509,19 +509,10 @@ namespace Welnevel.Ted.Editor.Helpers
                 return false;
             }
 
-            var segmentVertices = new[] { a, b };
             // After the line is known to cut the envelope, the segment intersects only if its
-            // endpoints straddle, or touch, at least one side's line. Endpoints both inside the
-            // envelope do not straddle any side line, so an enclosed segment reports false.
-            foreach (Tuple<double, double, double> envelopeLineCoeficient in envelopeLineCoeficients)
-            {
-                if (!DoesAllPointsLieOnSameSideOfTheLine(envelopeLineCoeficient, segmentVertices))
-                {
-                    return true;
-                }
-            }
-
-            return false;
+            // bounding box overlaps, or touches, the envelope. An enclosed segment reports true.
+            return Math.Min(a.X, b.X) <= envelope.XMax && Math.Max(a.X, b.X) >= envelope.XMin &&
+                   Math.Min(a.Y, b.Y) <= envelope.YMax && Math.Max(a.Y, b.Y) >= envelope.YMin;
         }
 
         /// <summary>
