@@ -117,7 +117,8 @@ namespace Welnevel.Ted.Editor.Helpers
 		public static Tuple<Point, Point> GetLineSegmentOfGivenPoint(Point point, IEnumerable<Point> pointCollection)
 		{
 			List<Point> points = pointCollection.ToList();
-			// The test uses the infinite line through each consecutive pair, with a 0.01 tolerance
+			// The test uses the line through each consecutive pair, limited to the segment between
+			// the two points, with a 0.01 tolerance
 			// on the unnormalized value. The first matching pair wins. The result is null when
 			// nothing matches or there are fewer than two points.
 			for (int i = 0; i < points.Count() - 1; i++)
@@ -128,7 +129,7 @@ namespace Welnevel.Ted.Editor.Helpers
 				Tuple<double, double, double> line = GetLineEquationCoeficients(currentPoint, nextPoint);
 
 				double inLine = point.X * line.Item1 + point.Y * line.Item2 - line.Item3;
-				if (Math.Abs(inLine) < 0.01)
+				if (Math.Abs(inLine) < 0.01 && (point - currentPoint) * (point - nextPoint) <= 0)
 				{
 					return new Tuple<Point, Point>(currentPoint, nextPoint);
 				}
