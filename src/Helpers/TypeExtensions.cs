@@ -93,7 +93,7 @@ namespace Welnevel.Ted.Editor.Helpers
                 if (interfaceType.GetGenericTypeDefinition() == pluginType) return true;
             }
 
-            if (pluggedType.BaseType.IsGenericType)
+            if (pluggedType.BaseType != null && pluggedType.BaseType.IsGenericType)
             {
                 Type generic = pluggedType.BaseType.GetGenericTypeDefinition();
                 if (generic == pluginType) return true;
