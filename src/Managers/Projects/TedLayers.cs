@@ -120,18 +120,24 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 				throw new LegendLoadingException();
 			}
 
+			Exception legendError = null;
 			((ILegendSupport)Layer).QueryLegendInfos(LegendSuccessCallback, ex =>
 				{
 					// legenda není dostupná
-					throw new LegendLoadingException(ex);
+					legendError = ex ?? new LegendLoadingException();
 				}
 			);
 
-			// Completes only through the success callback; the failure callback throws instead, so
-			// if that path is taken this loop keeps waiting.
-			while (!_legendInitialized)
+			// Completes through the success callback, or through the failure callback, which
+			// records the error so it can be thrown here.
+			while (!_legendInitialized && legendError == null)
 			{
 				await Task.Delay(50);
+			}
+
+			if (legendError != null)
+			{
+				throw new LegendLoadingException(legendError);
 			}
 
 			return _legend;
@@ -342,6 +348,16 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 			// Unsubscribes first so the loaded event fires only once.
 			Layer.Initialized -= Layer_Initialized;
 			OnLoaded();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && Layer != null)
+			{
+				Layer.Initialized -= Layer_Initialized;
+			}
+
+			base.Dispose(disposing);
 		}
 	}
 }
