@@ -569,8 +569,13 @@ namespace Welnevel.Ted.Editor.Managers.Projects
         {
             _items.Clear();
 
+            foreach (var pendingItem in _nonInitializedItems)
+                pendingItem.Initialized -= item_Initialized;
+
+            _nonInitializedItems.Clear();
+
             // An emptied group has nothing pending, so it is marked initialized. Pending items in
-            // _nonInitializedItems keep their Initialized handlers.
+            // _nonInitializedItems are detached from their Initialized handlers.
             IsInitialized = true;
 
             OnItemsCollectionChanged();
@@ -638,7 +643,12 @@ namespace Welnevel.Ted.Editor.Managers.Projects
                 IsInitialized = !_nonInitializedItems.Any();
             }
 
-            return _items.Remove(item);
+            var removed = _items.Remove(item);
+
+            if (removed)
+                OnItemsCollectionChanged();
+
+            return removed;
         }
 
         public void RemoveAt(int index)
@@ -646,9 +656,8 @@ namespace Welnevel.Ted.Editor.Managers.Projects
             if (index < 0 || index > _items.Count - 1)
                 throw new ArgumentOutOfRangeException("index");
 
-            // Removal is by value through the list, so it skips the pending-item bookkeeping in
-            // Remove.
-            _items.Remove(_items[index]);
+            // Removal is by value through Remove, so it shares the pending-item bookkeeping.
+            Remove(_items[index]);
         }
 
         private void item_Initialized(object sender, EventArgs e)
@@ -667,7 +676,7 @@ namespace Welnevel.Ted.Editor.Managers.Projects
         private void OnItemsCollectionChanged()
         {
             // Adding or removing a child can change the tri-state, so it is recomputed on every
-            // change made through Insert or Clear. Remove and RemoveAt do not call this method.
+            // change made through Insert, Clear, Remove or RemoveAt.
             IsVisible = DetermineCheckState();
 
             RaisePropertyChanged(() => HasTargetLayer);
