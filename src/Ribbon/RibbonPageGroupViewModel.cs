@@ -65,11 +65,11 @@ namespace Welnevel.Ted.Editor.Ribbon
     }
 
     /// <summary>
-    /// Throws when Glyph is set to null.
+    /// Freezes the new glyph, if any.
     /// </summary>
     protected internal void OnGlyphChanged(ImageSource e)
     {
-      e.Freeze();
+      e?.Freeze();
     }
 
     public bool CanExecute(object parameter)
