@@ -48,7 +48,24 @@ namespace Welnevel.Ted.Editor
             string body = RenderMessageBody(logEvents);
             string toRecipients = Recipients.Render(logEvents[0].LogEvent);
 
-            SendMailRequest(subject, body, toRecipients);
+            try
+            {
+                SendMailRequest(subject, body, toRecipients);
+            }
+            catch (Exception ex)
+            {
+                foreach (var ev in logEvents)
+                {
+                    ev.Continuation(ex);
+                }
+
+                return;
+            }
+
+            foreach (var ev in logEvents)
+            {
+                ev.Continuation(null);
+            }
         }
 
         private void SendMailRequest(string subject, string body, string recipients)
