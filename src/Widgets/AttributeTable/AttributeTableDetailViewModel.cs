@@ -854,11 +854,12 @@ namespace Welnevel.Ted.Editor.Widgets.AttributeTable
 
         /// <summary>
         /// Clearing the grid filter keeps the "selected only" operator when that mode is on. The
-        /// non-deleted operator is not restored here.
+        /// non-deleted operator is kept when deleted features are switched off on the layer.
         /// </summary>
         private void ClearGridFilter()
         {
-            FilterCriteria = ShowOnlySelected ? SelectedOnlyFilterOperator : null;
+            FilterCriteria = null;
+            SetFilter(ShowOnlySelected, TocLayer);
         }
 
         private void UndeleteFeature(AttributeTableFeatureModel featureModel) 
