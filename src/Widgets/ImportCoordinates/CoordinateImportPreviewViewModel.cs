@@ -161,12 +161,18 @@ namespace Welnevel.Ted.Editor.Widgets.ImportCoordinates
                     {
                         referencePoint.HasXYDuplicity = otherPoint.HasXYDuplicity = true;
 
-                        if (referencePoint.HasSameCoordinates(otherPoint))
+                        // Every earlier point of the group is compared, so an exact pair is
+                        // found even when neither of its points is the group's first.
+                        for (var j = currentPointIndex; j < i - 1; j++)
                         {
-                            referencePoint.HasDuplicity = otherPoint.HasDuplicity = true;
-                            // Only the later point of an exact pair is excluded; an XY-only
-                            // duplicate with a different Z stays included.
-                            otherPoint.IncludeToImport = false;
+                            CoordinateModel earlierPoint = sortedImportPoints[j];
+                            if (earlierPoint.HasSameCoordinates(otherPoint))
+                            {
+                                earlierPoint.HasDuplicity = otherPoint.HasDuplicity = true;
+                                // Only the later point of an exact pair is excluded; an XY-only
+                                // duplicate with a different Z stays included.
+                                otherPoint.IncludeToImport = false;
+                            }
                         }
                     }
                     else

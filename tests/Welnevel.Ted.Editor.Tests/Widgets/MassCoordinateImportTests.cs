@@ -53,6 +53,16 @@ namespace Welnevel.Ted.Editor.Tests.Widgets
         }
 
         [Fact]
+        public void AnExactPairBehindAPointOfAnotherHeightIsExcluded()
+        {
+            var result = PointParser.Parse("y x z\n0 0 1\n0 0 2\n0 0 2", Fields, new List<string>());
+
+            var preview = new CoordinateImportPreviewViewModel(result);
+            Assert.Equal(1, preview.RecordsExcludedFromImportCount);
+            Assert.True(preview.ImportPoints[2].HasDuplicity);
+        }
+
+        [Fact]
         public void TextWithoutXAndYColumnsGivesAnEmptyResult()
         {
             var errors = new List<string>();
