@@ -138,6 +138,7 @@ namespace Welnevel.Ted.Editor.Widgets.MapWindow
             // A LoadLayers still running stops at its next delay instead of adding layers to the
             // cleared collection.
             _projectOpeningCancellationTokenSource.Cancel();
+            Layers.LayersInitialized -= Layers_LayersInitialized;
             IsMapVisible = false;
             _serviceLayerCredentials.Clear();
             // Clearing both the stored credentials and the challenge method keeps the next project
@@ -209,6 +210,10 @@ namespace Welnevel.Ted.Editor.Widgets.MapWindow
             // Zooms to the project extent shrunk by a millionth (1000 wide becomes 999.999) before
             // any layer is added. The exact extent is zoomed to at the end.
             await _mapControl.ZoomToAsync(projectExtent.Expand(0.999999));
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return; // Project closed
+            }
                 
             // Cleared so a previous project's service layers are not inserted again.
             _serviceLayers.Clear();
