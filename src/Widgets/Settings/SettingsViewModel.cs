@@ -183,6 +183,7 @@ namespace Welnevel.Ted.Editor.Widgets.Settings
             {
                 _errorColor = value;
                 RaisePropertyChanged(() => ErrorColor);
+                RaisePropertyChanged(() => IsErrorSettingsChanged);
             }
         }
 
@@ -193,6 +194,7 @@ namespace Welnevel.Ted.Editor.Widgets.Settings
             {
                 _errorCircleSize = value;
                 RaisePropertyChanged(() => ErrorCircleSize);
+                RaisePropertyChanged(() => IsErrorSettingsChanged);
             }
         }
 
@@ -545,7 +547,7 @@ namespace Welnevel.Ted.Editor.Widgets.Settings
 
         /// <summary>
         /// Asks only if some group is changed. Cancel keeps the panel open, No closes it without
-        /// storing the edits, and Yes saves each changed snapping, highlight and error group in
+        /// storing the edits, and Yes saves each changed snapping, highlight, error and theme group in
         /// turn. If a save throws, Close is not reached and the panel stays open.
         /// </summary>
         private async Task CloseSettingsAsync()
@@ -573,6 +575,10 @@ namespace Welnevel.Ted.Editor.Widgets.Settings
                     if (IsErrorSettingsChanged)
                     {
                         await SaveErrorHighlightSettingsAsync();
+                    }
+                    if (IsThemeChanged)
+                    {
+                        await ChangeTheme();
                     }
                 }
             }
