@@ -22,6 +22,7 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
     public class DrawLine : DrawBase
     {
         private bool _isPolylineStarted;
+        private bool _hasPreviewVertex;
         private PointCollection _currentPointCollection;
         private Graphic _temporaryLineGraphic;
 
@@ -61,6 +62,9 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
             DrawMap.MouseDoubleClick -= Map_MouseDoubleClick;
             DrawMap.MouseRightButtonUp -= Map_MouseRightButtonUp;
             DrawingLayer.Graphics.Remove(_temporaryLineGraphic);
+            _isPolylineStarted = false;
+            _hasPreviewVertex = false;
+            SnapManager.ClearAdditionalSnapPoints();
         }
 
         protected override void ValidateDrawSymbol(Symbol symbol)
@@ -82,8 +86,17 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
             Point cursorPosition = e.GetPosition(DrawMap);
             try
             {
-                // Each move appends a preview vertex without dialogs and with no area check.
-                _currentPointCollection.Add(await GetPreliminaryVertex(cursorPosition, false, supressDialogs: true));
+                // Each move sets the preview vertex without dialogs and with no area check.
+                MapPoint preview = await GetPreliminaryVertex(cursorPosition, false, supressDialogs: true);
+                if (_hasPreviewVertex && _currentPointCollection.Count > 0)
+                {
+                    _currentPointCollection[_currentPointCollection.Count - 1] = preview;
+                }
+                else
+                {
+                    _currentPointCollection.Add(preview);
+                }
+                _hasPreviewVertex = true;
             }
             catch (TaskCanceledException) { }
         }
@@ -109,6 +122,7 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
                     _currentPointCollection.RemoveAt(_currentPointCollection.Count - 1); // remove the last one, which has been added in MouseMove
                 }
                 _currentPointCollection.Add(vertex);
+                _hasPreviewVertex = false;
             }
             catch (TaskCanceledException) { }
             catch (DrawingOutOfBoundsException) { }
