@@ -136,6 +136,10 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
                     EndPolyline();
                 }
             }
+            catch (DrawingOutOfBoundsException)
+            {
+                // ignored; the single-click handler already captured the mouse
+            }
             catch (TaskCanceledException)
             {
                 // ignored
@@ -234,6 +238,10 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
         private async Task UpdateActiveSegment(Point cursorPosition)
         {
             var preliminaryVertex = await GetPreliminaryVertex(cursorPosition, false, true);
+            if (_activeSegment == null)
+            {
+                return;
+            }
             _activeSegment.End.MoveTo(preliminaryVertex);
             // Listeners get the segment endpoints; ClearPolyline reports null, null to end it.
             OnActiveSegmentChanged(_activeSegment.Start.AsMapPoint(), _activeSegment.End.AsMapPoint());
