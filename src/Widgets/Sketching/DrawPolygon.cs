@@ -194,6 +194,7 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
             try
             {
                 var nextVertex = await GetPreliminaryVertex(cursorPosition, true, false);
+                if (_polygonPointCollection == null || _segmentToCursor == null) return;
                 _polygonPointCollection.Add(nextVertex);
                 // Only the start follows the new vertex; the end keeps tracking the cursor in
                 // UpdateLastSegment.
@@ -209,6 +210,7 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
         private async Task UpdateLastSegment(Point cursorPosition)
         {
             var nextVertex = await GetPreliminaryVertex(cursorPosition, false, true);
+            if (_segmentToCursor == null || _segmentFromCursor == null) return;
             _segmentToCursor.End.MoveTo(nextVertex);
             _segmentFromCursor.Start.MoveTo(nextVertex);
         }
