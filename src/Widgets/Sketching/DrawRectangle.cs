@@ -46,6 +46,10 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
 
         protected override void DeactivateCore()
         {
+            if (IsDrawing)
+            {
+                ClearRectangle();
+            }
             _drawSurface.Visibility = Visibility.Hidden;
             _drawSurface.Cursor = Cursors.Arrow;
             _drawSurface.LeftMouseClick -= _drawSurface_LeftMouseClick;
