@@ -42,13 +42,15 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
                 throw new InvalidOperationException("You have already activated sketch tool!");
             }
 
+            // The renderer, when given, is cast to ClassBreaksRenderer, so any other renderer type
+            // throws here. A null renderer gives a null symbol, which the tool rejects.
+            var symbol = renderer != null ? ((ClassBreaksRenderer)renderer).DefaultSymbol : null;
+
             _activeDraw = _drawTools[sketchType];
             _activeDraw.ActiveSegmentChanged += _draw_ActiveSegmentChanged;
             _activeDraw.DrawCompleted += _draw_DrawCompleted;
             _activeDraw.DrawingOutsideDrawArea += _draw_DrawingOutsideDrawArea;
-            // The renderer, when given, is cast to ClassBreaksRenderer, so any other renderer type
-            // throws here. A null renderer gives a null symbol, which the tool rejects.
-            _activeDraw.Activate(renderer != null ? ((ClassBreaksRenderer)renderer).DefaultSymbol : null, sketchArea, useSnapping, fillZ);
+            _activeDraw.Activate(symbol, sketchArea, useSnapping, fillZ);
 
             OnActivated();
         }
