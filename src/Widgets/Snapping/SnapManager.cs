@@ -264,11 +264,15 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping
             SnapResult.SelectSnapPairByIndex(index1);
             SnapResult.SnapPair.SelectSnapVertexByIndex(index2);
 
-            // Only a feature change is reported here. A vertex-only change within the same pair
-            // raises no event.
+            // A feature change raises SnapFeatureChanged. A selection within the same pair
+            // raises SnapVertexChanged.
             if (!Equals(previousSnapPair, SnapResult.SnapPair.Feature))
             {
                 RaiseEvent(SnapFeatureChanged, SnapResult.SnapPair);
+            }
+            else
+            {
+                RaiseEvent(SnapVertexChanged, SnapResult.SnapPair);
             }
         }
 
