@@ -794,11 +794,13 @@ namespace Welnevel.Ted.Editor.Widgets.TOC
                 }
             }
 
-            // Walks up the parents, stopping at the first one that is already expanded or at the
-            // root.
-            for (var t = tocItem.ParentGroup; t is not null && !t.IsExpanded; t = t.ParentGroup)
+            // Walks up the parents to the root, expanding every one that is collapsed.
+            for (var t = tocItem.ParentGroup; t is not null; t = t.ParentGroup)
             {
-                t.IsExpanded = true;
+                if (!t.IsExpanded)
+                {
+                    t.IsExpanded = true;
+                }
             }
 
             SelectedItem = tocItem;
