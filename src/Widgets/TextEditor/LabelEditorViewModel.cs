@@ -402,8 +402,8 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
 
             if (_isJustificationDirty)
             {
-                editedAttributes.Add(_projectManager.CurrentProject.Configuration.TextPointJustificationFieldName, Justification);
-                originalAttributes.Add(_projectManager.CurrentProject.Configuration.TextPointJustificationFieldName, _originalJustification);
+                editedAttributes.Add(_projectManager.CurrentProject.Configuration.TextPointJustificationFieldName, (int)Justification);
+                originalAttributes.Add(_projectManager.CurrentProject.Configuration.TextPointJustificationFieldName, (int)_originalJustification);
                 _originalJustification = Justification;
             }
 
