@@ -68,6 +68,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools
         {
             ApplyEdits(e.ChangeSet);
             _undoStack.Push(e.ChangeSet);
+            _redoStack.Clear();
         }
 
         /// <summary>
