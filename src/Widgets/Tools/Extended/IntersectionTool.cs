@@ -277,7 +277,11 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
                         // When a line is split by itself, a hit on the segment end is its shared
                         // vertex with the next segment, not a real crossing, so it is ignored.
                         if (doNotSplitBySameSegments && AreVerticesEqual(currentEnd, intersection))
+                        {
+                            if (i == path.Count - 2)
+                                currentPath.Add(currentEnd);
                             continue;
+                        }
 
                         // Rounding to two decimals keeps new vertices on the same 0.01 grid
                         // AreVerticesEqual compares against, e.g. 12.3456 becomes 12.35.
