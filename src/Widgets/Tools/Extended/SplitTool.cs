@@ -92,8 +92,9 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
 
 			try
 			{
-				var splitVertex = await GetSplitVertex(SnapManager.SelectedSnapPair.Feature, SnapManager.SelectedSnapPair.SnapVertex, e.ScreenPoint);
-				SplitFeature(SnapManager.SelectedSnapPair.Feature, splitVertex);
+				var feature = SnapManager.SelectedSnapPair.Feature;
+				var splitVertex = await GetSplitVertex(feature, SnapManager.SelectedSnapPair.SnapVertex, e.ScreenPoint);
+				SplitFeature(feature, splitVertex);
 			}
 			catch (TaskCanceledException)
 			{
@@ -151,8 +152,8 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
 			var isSplitVertexHasVertex = EsriUtils.ContainsVertex(polyline, splitVertex);
 			var lastPathVertex = isSplitVertexHasVertex ? splitVertex : EsriUtils.GetPathSegment(polyline, splitVertex).Item1;
 			// The inserted vertex keeps only two decimals of X and Y, so it may lie slightly off
-			// the snapped segment; it carries no Z or spatial reference.
-			var additionalVertex = isSplitVertexHasVertex ? null : new MapPoint(Math.Round(splitVertex.X, 2), Math.Round(splitVertex.Y, 2));
+			// the snapped segment; it keeps the split vertex's Z and spatial reference.
+			var additionalVertex = isSplitVertexHasVertex ? null : new MapPoint(Math.Round(splitVertex.X, 2), Math.Round(splitVertex.Y, 2), splitVertex.Z, splitVertex.SpatialReference);
 
 			var polyline1 = new Polyline();
 			var polyline2 = new Polyline();
