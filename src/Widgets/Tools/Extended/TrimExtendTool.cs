@@ -68,7 +68,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
 
         private async void Map_MouseClick(object sender, Map.MouseEventArgs e)
         {
-            // Both clicks are checked the same way, so the first pick must also be a polyline.
+            // Both clicks are checked the same way, except that the first pick may also be a polygon.
             // Locked features are rejected with a warning before any state changes.
             if (SnapManager.SelectedSnapPair == null || !CanTrimOrExtendFeature(SnapManager.SelectedSnapPair.Feature, showDialog: true))
             {
@@ -144,12 +144,14 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
         }
 
         /// <summary>
-        /// Only polyline layers pass, and locked features are refused. The warning is shown only
+        /// Only polyline layers pass, and polygon layers also pass while no cutting line is picked
+        /// yet. Locked features are refused. The warning is shown only
         /// when showDialog is set, so the cursor update on every snap change stays silent.
         /// </summary>
         private bool CanTrimOrExtendFeature(TedFeature feature, bool showDialog = false)
         {
-            if (feature.Layer.GeometryType != GeometryTypeEnum.Polyline)
+            if (feature.Layer.GeometryType != GeometryTypeEnum.Polyline
+                && !(_cutingLine == null && feature.Layer.GeometryType == GeometryTypeEnum.Polygon))
             {
                 return false;
             }
@@ -325,7 +327,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
             // Keeps the vertices before the first vertex equal to firstVertexToExclude, then ends
             // the path with the rounded new vertex.
             var pointCollection = new PointCollection(path.TakeWhile(vertex => !vertex.Equals(firstVertexToExclude)));
-            pointCollection.Add(new MapPoint(Math.Round(newVertex.X, 2), Math.Round(newVertex.Y, 2)));
+            pointCollection.Add(new MapPoint(Math.Round(newVertex.X, 2), Math.Round(newVertex.Y, 2)) { Z = newVertex.Z });
 
             return pointCollection;
         }
@@ -333,7 +335,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
         private PointCollection CreatePathFromNewVertexToEnd(IEnumerable<MapPoint> path, MapPoint firstVertexToInclude, MapPoint newVertex)
         {
             var pointCollection = new PointCollection();
-            pointCollection.Add(new MapPoint(Math.Round(newVertex.X, 2), Math.Round(newVertex.Y, 2)));
+            pointCollection.Add(new MapPoint(Math.Round(newVertex.X, 2), Math.Round(newVertex.Y, 2)) { Z = newVertex.Z });
             // The rounded new vertex becomes the start, followed by everything from the first
             // vertex equal to firstVertexToInclude.
             pointCollection.AddRange(path.SkipWhile(vertex => !vertex.Equals(firstVertexToInclude)));
@@ -354,7 +356,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
 
             // Rounded to 2 decimals, the same as in the trimmed path, so both features share an
             // identical coordinate.
-            var roundedVertex = new MapPoint(Math.Round(vertexToInsert.X, 2), Math.Round(vertexToInsert.Y, 2));
+            var roundedVertex = new MapPoint(Math.Round(vertexToInsert.X, 2), Math.Round(vertexToInsert.Y, 2)) { Z = vertexToInsert.Z };
             if (geometry is Polyline polyline)
             {
                 return InsertVertexToPolyline(roundedVertex, polyline, segmentStart, segmentEnd);
