@@ -297,7 +297,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
 
         /// <summary>
         /// Keeps the vertices before firstVertexToExclude and appends the new vertex as the last
-        /// point. The new vertex is rounded to two decimals and carries no Z, e.g. (10.004, 5.126)
+        /// point. The new vertex is rounded to two decimals in X and Y and keeps its Z, e.g. (10.004, 5.126)
         /// becomes (10, 5.13). If firstVertexToExclude is never matched, the whole path is kept and
         /// the new vertex is appended.
         /// </summary>
@@ -306,7 +306,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
             // The match uses !=, so it stops at the vertex equal to segmentEnd as MapPoint
             // compares it. If that vertex appears more than once, the first occurrence wins.
             var result = new PointCollection(path.TakeWhile(vertex => vertex != firstVertexToExclude));
-            result.Add(new MapPoint(Math.Round(newVertex.X, 2), Math.Round(newVertex.Y, 2)));
+            result.Add(new MapPoint(Math.Round(newVertex.X, 2), Math.Round(newVertex.Y, 2)) { Z = newVertex.Z });
             return result;
         }
 
@@ -317,7 +317,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
         private static PointCollection CreatePathFromNewVertexToEnd(IEnumerable<MapPoint> path, MapPoint firstVertexToInclude, MapPoint newVertex)
         {
             var result = new PointCollection();
-            result.Add(new MapPoint(Math.Round(newVertex.X, 2), Math.Round(newVertex.Y, 2)));
+            result.Add(new MapPoint(Math.Round(newVertex.X, 2), Math.Round(newVertex.Y, 2)) { Z = newVertex.Z });
             result.AddRange(path.SkipWhile(vertex => vertex != firstVertexToInclude));
             return result;
         }
