@@ -189,16 +189,19 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
                                 var possibleHeightValues = tests.Where(v =>
                                     Math.Abs(v.X - incidentVertex.X) < 0.01 && Math.Abs(v.Y - incidentVertex.Y) < 0.01).ToList();
                                 
-                                if (!possibleHeightValues.Select(x => x.Z).Contains(incidentVertex.Z) &&
+                                var index = path.ToList().FindIndex(v => Math.Abs(v.X - incidentVertex.X) < 0.01 && Math.Abs(v.Y - incidentVertex.Y) < 0.01);
+
+                                // The reference positions in tests carry no height, so they never
+                                // count as a matching height.
+                                if (index >= 0 &&
+                                    !possibleHeightValues.Select(x => x.Z).Contains(path[index].Z) &&
                                     possibleHeightValues.Select(x => x.Z)
-                                        .All(x => Math.Abs(x - incidentVertex.Z) > 0.01))
+                                        .All(x => double.IsNaN(x) || Math.Abs(x - path[index].Z) > 0.01))
                                 {
                                     // Only the first vertex within tolerance is replaced. The
                                     // candidates are inserted in list order at its position, so
                                     // the path grows by one vertex fewer than the number of
                                     // candidates.
-                                    var index = path.ToList().FindIndex(v => Math.Abs(v.X - incidentVertex.X) < 0.01 && Math.Abs(v.Y - incidentVertex.Y) < 0.01);
-
                                     path.RemoveAt(index);
                                     for (var j = 0; j < possibleHeightValues.Count; j++)
                                     {
