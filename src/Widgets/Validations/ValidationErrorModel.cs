@@ -268,9 +268,8 @@ namespace Welnevel.Ted.Editor.Widgets.Validations
 
         if (_markers != null)
         {
-          // Only the lists are cleared; graphics already on the drawing layer are not removed
-          // here.
-          _markers.Clear();
+          // Graphics still on the drawing layer are removed before the list is dropped.
+          ShowHideErrorInMap(false);
           _markers = null;
         }
 
