@@ -855,7 +855,7 @@ namespace Welnevel.Ted.Editor.Widgets.Validations
             }
 
             var parent = errorItem.ParentItem;
-            while (parent != null && !parent.IsExpanded)
+            while (parent != null)
             {
                 parent.IsExpanded = true;
                 parent = parent.ParentItem;
