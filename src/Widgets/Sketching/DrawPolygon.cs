@@ -80,6 +80,10 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
 
         protected override void DeactivateCore()
         {
+            if (IsDrawing)
+            {
+                ClearPolygon();
+            }
             _drawSurface.Visibility = Visibility.Hidden;
 
             _drawSurface.Cursor = Cursors.Arrow;
