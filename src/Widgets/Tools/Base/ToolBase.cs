@@ -1,53 +1,167 @@
 using System;
-using DevExpress.Xpf.Ribbon.Customization;
-using WELNEVEL.Commons.FontIcons;
+using System.Threading;
 using Welnevel.Ted.Editor.Managers.Projects;
-using Welnevel.Ted.Editor.Ribbon;
 
 namespace Welnevel.Ted.Editor.Widgets.Tools.Base
 {
-    public class ActivationChangedEventArgs : EventArgs
-    {
-        public readonly bool IsActive;
-
-        public ActivationChangedEventArgs(bool isActive)
-        {
-            IsActive = isActive;
-        }
-    }
-
     /// <summary>
-    /// Ribbon wrapper for a tool that stays active. The ribbon button's active state follows
-    /// ActivatitonChanged, so it lights up while the tool runs.
+    /// Base class for tools
     /// </summary>
-    public abstract class RibbonToolBase : ToolBase, IRibbonTool
+    public abstract class ToolBase : ITool
     {
-        private readonly RibbonCommandViewModel _ribbonCommand;
+        /// <summary>
+        /// Event raised when the tool activation changed.
+        /// </summary>
+        public event EventHandler<ActivationChangedEventArgs> ActivatitonChanged;
 
-        protected RibbonToolBase(IProjectManager projectManager, string caption, RibbonPosition group, int order, FontIcon icon)
-            : base(projectManager, caption)
+        /// <summary>
+        /// Event raised before the tool will be activated
+        /// </summary>
+        public event EventHandler PreviewActivation;
+
+        private readonly IProjectManager _projectManager;
+        /// <summary>
+        /// Replaced on every Activate and Reactivate; ToolCancellationToken throws before the first
+        /// Activate because the source is still null.
+        /// </summary>
+        private CancellationTokenSource _toolCancellationTokenSource;
+
+        /// <summary>
+        /// Gets tool caption
+        /// </summary>
+        public string Caption { get; private set; }
+
+        /// <summary>
+        /// Gets opened project
+        /// </summary>
+        protected Project CurrentProject
         {
-            _ribbonCommand = new RibbonCommandViewModel(group, order, Activate, CanBeActivated, true)
-            {
-                Caption = caption,
-                FontIcon = icon
-            };
-
-            // The handler is attached for the tool's whole lifetime and is never detached.
-            ActivatitonChanged += (s, e) => { _ribbonCommand.IsActive = e.IsActive; };
+            get { return _projectManager.CurrentProject; }
         }
 
-        public RibbonCommandViewModel GetRibbonCommand()
+        protected CancellationToken ToolCancellationToken
         {
-            return _ribbonCommand;
+            get { return _toolCancellationTokenSource.Token; }
         }
 
         /// <summary>
-        /// Always true unless a subclass overrides it.
+        /// Initializes a new instance of the <see cref="ToolBase"/> class.
         /// </summary>
-        public virtual bool IsAllowed()
+        /// <param name="projectManager">project manager</param>
+        /// <param name="caption">tool caption</param>
+        protected ToolBase(IProjectManager projectManager, string caption)
         {
-            return true;
+            Caption = caption;
+            _projectManager = projectManager;
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether this tool is active.
+        /// </summary>
+        /// <value><c>true</c> if this tool is active; otherwise, <c>false</c>.</value>
+        public bool IsToolActive { get; private set; }
+
+        /// <summary>
+        /// Activates tool
+        /// </summary>
+        public void Activate()
+        {
+            // Activating an active tool is a no-op, so PreviewActivation and ActivatitonChanged
+            // fire once per real activation.
+            if (IsToolActive)
+            {
+                return;
+            }
+
+            if (!CanBeActivated())
+            {
+                throw new InvalidOperationException("Tool cannot be activated!");
+            }
+
+            FireEvent(PreviewActivation);
+
+            // A fresh source per activation, because a cancelled source stays cancelled and would
+            // instantly cancel work started by the new run.
+            _toolCancellationTokenSource = new CancellationTokenSource();
+
+            ActivateCore();
+            // IsToolActive is set only after ActivateCore succeeds; if it throws, the tool stays
+            // inactive and Deactivate will not call DeactivateCore.
+            IsToolActive = true;
+            FireActivationChanged(true);
+        }
+
+        /// <summary>
+        /// Reactivates this tool.
+        /// </summary>
+        public void Reactivate()
+        {
+            if (!IsToolActive)
+            {
+                return;
+            }
+
+            // Cancel pending work of the old run before tearing down, then create the new source
+            // before ActivateCore so the restarted run gets a live token. IsToolActive and the
+            // events stay unchanged.
+            _toolCancellationTokenSource.Cancel();
+            _toolCancellationTokenSource = new CancellationTokenSource();
+
+            DeactivateCore();
+            ActivateCore();
+        }
+
+        /// <summary>
+        /// Deactivates tool
+        /// </summary>
+        public void Deactivate()
+        {
+            if (!IsToolActive)
+            {
+                return;
+            }
+
+            // Cancelling first lets awaited operations end with TaskCanceledException instead of
+            // acting on the tool after teardown.
+            _toolCancellationTokenSource.Cancel();
+            DeactivateCore();
+            IsToolActive = false;
+            FireActivationChanged(false);
+        }
+
+        /// <summary>
+        /// Checks if tool can be activated
+        /// </summary>
+        /// <returns><c>true</c> if a project is opened; otherwise, <c>false</c>.</returns>
+        public virtual bool CanBeActivated()
+        {
+            return _projectManager.IsProjectOpened;
+        }
+
+        /// <summary>
+        /// Called when tool is activating
+        /// </summary>
+        protected abstract void ActivateCore();
+
+        /// <summary>
+        /// Called when tool is deactivating
+        /// </summary>
+        protected abstract void DeactivateCore();
+
+        private void FireEvent(EventHandler eventHandler)
+        {
+            if (eventHandler != null)
+            {
+                eventHandler(this, EventArgs.Empty);
+            }
+        }
+
+        private void FireActivationChanged(bool isActive)
+        {
+            if (ActivatitonChanged != null)
+            {
+                ActivatitonChanged(this, new ActivationChangedEventArgs(isActive));
+            }
         }
     }
 }
