@@ -26,7 +26,7 @@ namespace Welnevel.Ted.Editor
     public class ViewModelFactory : ViewModelFactoryBase
     {
         private IMapControl _mapControl;
-        private Func<IMessageBoxService> _messageBoxService;
+        private Func<IMessageBoxService> _messageBoxServiceFactory;
         private IProjectManager _projectManager;
 
         private IDictionary<Type, BasePanelViewModel> _panelViewModels;
@@ -94,7 +94,7 @@ namespace Welnevel.Ted.Editor
         {
             _panelViewModels = new Dictionary<Type, BasePanelViewModel>();
             _mapControl = (IMapControl)initParams[0];
-            _messageBoxService = (Func<IMessageBoxService>)initParams[1];
+            _messageBoxServiceFactory = (Func<IMessageBoxService>)initParams[1];
         }
 
         protected override void InitSharedObjectsContainer(ISet<object> sharedObjectsContainer)
@@ -112,7 +112,7 @@ namespace Welnevel.Ted.Editor
             sharedObjectsContainer.Add(snapManager);
             sharedObjectsContainer.Add(sketch);
             sharedObjectsContainer.Add(featureHighlighter);
-            sharedObjectsContainer.Add(_messageBoxService);
+            sharedObjectsContainer.Add(_messageBoxServiceFactory);
 
             var panelTypes = GetAllChildrenTypes(typeof(BasePanelViewModel)).ToList();
 

@@ -39,9 +39,9 @@ namespace Welnevel.Ted.Editor.Helpers
 		/// </summary>
 		public static Vector GetLineVector(double x1, double y1, double x2, double y2)
 		{
-			double byVal1 = y2 - y1;
-			double byVal2 = x1 - x2;
-			return new Vector(byVal1, byVal2);
+			double a = y2 - y1;
+			double b = x1 - x2;
+			return new Vector(a, b);
 		}
 
 		/// <summary>

@@ -495,10 +495,10 @@ namespace Welnevel.Ted.Editor.Managers.Projects
             foreach (var directory in directories)
             {
                 int changesetId;
-                var io = directory.Replace(_workingDirectoryUncPath, string.Empty);
+                var directoryName = directory.Replace(_workingDirectoryUncPath, string.Empty);
                 // Skips the leading separator and "cs": "\cs42" gives 42. Folders whose remainder
                 // is not a number are ignored.
-                if (int.TryParse(io.Substring(3), out changesetId))
+                if (int.TryParse(directoryName.Substring(3), out changesetId))
                 {
                     File.Delete(GetLockFileName(changesetId));
                 }
@@ -517,10 +517,10 @@ namespace Welnevel.Ted.Editor.Managers.Projects
             ClearProjectProperties();
 
 
-            var teDex = ex as TedEditorException;
+            var tedEditorException = ex as TedEditorException;
             // Only TedEditorException messages reach the user. Any other exception shows the
             // generic M033 text.
-            var errorMessage = teDex != null ? teDex.Message : Messages.M033;
+            var errorMessage = tedEditorException != null ? tedEditorException.Message : Messages.M033;
 
             if (ProjectOpeningFailed != null)
                 ProjectOpeningFailed(this, new ProjectOpeningFailureEventArgs(errorMessage));

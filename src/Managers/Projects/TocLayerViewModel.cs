@@ -254,16 +254,16 @@ namespace Welnevel.Ted.Editor.Managers.Projects
                     Regex.Replace(lsEx.Message, "'{1}.+'{1}", "'" + Name + "'"));
             }
 
-            var ioEx = failureReason as InvalidOperationException;
+            var invalidOperationException = failureReason as InvalidOperationException;
 
             // InvalidOperationException is translated only for non-editable layers. For editable
             // layers, and for service layers whose message has no quoted part, it falls through to
             // the later checks.
-            if (ioEx != null && !CanBeEditable)
+            if (invalidOperationException != null && !CanBeEditable)
             {
                 if (IsForServiceLayer)
                 {
-                    var jsonParseMatch = Regex.Match(ioEx.Message, "'{1}.+'{1}");
+                    var jsonParseMatch = Regex.Match(invalidOperationException.Message, "'{1}.+'{1}");
 
                     if (jsonParseMatch.Success)
                         return string.Format(Messages.M003,

@@ -233,11 +233,11 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
                 }
 
                 _cursorPositionWhenShowingDialog = cursorPosition;
-                MapPoint pickedSnapPair = await PointPickerDialog.ShowDialog(_mapControl, SnapManager, cursorPosition, SnapManager.GetAllSnapPairs(), _drawingCancellationTokenSource.Token);
+                MapPoint pickedPoint = await PointPickerDialog.ShowDialog(_mapControl, SnapManager, cursorPosition, SnapManager.GetAllSnapPairs(), _drawingCancellationTokenSource.Token);
 
-                if (pickedSnapPair != null)
+                if (pickedPoint != null)
                 {
-                    return !double.IsNaN(pickedSnapPair.Z) ? pickedSnapPair.Z : 0;
+                    return !double.IsNaN(pickedPoint.Z) ? pickedPoint.Z : 0;
                 }
 
                 skipZinput = true;

@@ -233,8 +233,8 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping
                 return;
             }
 
-            var index1 = 0;
-            var index2 = 0;
+            var pairIndex = 0;
+            var vertexIndexInPair = 0;
             var found = false;
 
             for (var i = 0; i < SnapResult.Count; i++)
@@ -245,8 +245,8 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping
 
                 if (vertexIndex <= verticesCount - 1)
                 {
-                    index1 = i;
-                    index2 = vertexIndex;
+                    pairIndex = i;
+                    vertexIndexInPair = vertexIndex;
                     found = true;
                     break;
                 }
@@ -256,17 +256,17 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping
 
             if (!found)
             {
-                index1 = index2 = 0;
+                pairIndex = vertexIndexInPair = 0;
             }
 
-            var previousSnapPair = SnapResult.SnapPair.Feature;
+            var previousFeature = SnapResult.SnapPair.Feature;
 
-            SnapResult.SelectSnapPairByIndex(index1);
-            SnapResult.SnapPair.SelectSnapVertexByIndex(index2);
+            SnapResult.SelectSnapPairByIndex(pairIndex);
+            SnapResult.SnapPair.SelectSnapVertexByIndex(vertexIndexInPair);
 
             // A feature change raises SnapFeatureChanged. A selection within the same pair
             // raises SnapVertexChanged.
-            if (!Equals(previousSnapPair, SnapResult.SnapPair.Feature))
+            if (!Equals(previousFeature, SnapResult.SnapPair.Feature))
             {
                 RaiseEvent(SnapFeatureChanged, SnapResult.SnapPair);
             }

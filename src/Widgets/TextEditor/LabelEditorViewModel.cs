@@ -46,9 +46,9 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
                 // While SetEditableProperties or ResetTextAttributes is loading values, setters
                 // must not touch the graphic or mark fields dirty; otherwise loading a feature
                 // would count as an edit.
-                if (!_isSetUp)
+                if (!_isSettingUp)
                 {
-                    // Assumes SelectedFeature is set whenever _isSetUp is false; the UI should
+                    // Assumes SelectedFeature is set whenever _isSettingUp is false; the UI should
                     // only allow edits while a label is selected.
                     SelectedFeature.GetUnderlyingEsriGraphic().Attributes[_projectManager.CurrentProject.Configuration.TextPointTextFieldName] = value;
                     _isTextDirty = true;
@@ -69,7 +69,7 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
                 _justification = value;
                 RaisePropertyChanged(() => Justification);
 
-                if (!_isSetUp)
+                if (!_isSettingUp)
                 {
                     // Stored as the integer enum value, the same form GetFeatureTextJustification
                     // parses back.
@@ -92,7 +92,7 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
                 _angle = value;
                 RaisePropertyChanged(() => Angle);
 
-                if (!_isSetUp)
+                if (!_isSettingUp)
                 {
                     // The attribute holds a double while the panel edits whole degrees, so a
                     // stored 12.6 reads back as 13.
@@ -117,7 +117,7 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
                 _size = value;
                 RaisePropertyChanged(() => Size);
 
-                if (!_isSetUp)
+                if (!_isSettingUp)
                 {
                     SelectedFeature.GetUnderlyingEsriGraphic().Attributes[_projectManager.CurrentProject.Configuration.TextPointSizeFieldName] = value;
                     _isSizeDirty = true;
@@ -197,7 +197,7 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
         private bool _isAngleDirty;
         private bool _isSizeDirty;
 
-        private bool _isSetUp;
+        private bool _isSettingUp;
 
         private string _originalText;
         private TextJustification _originalJustification;
@@ -373,7 +373,7 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
         {
             // Originals are captured together with the displayed values so Reset always returns to
             // what was loaded or last saved.
-            _isSetUp = true;
+            _isSettingUp = true;
 
             Text = _originalText = GetFeatureText(textFeature);
             Justification = _originalJustification = GetFeatureTextJustification(textFeature);
@@ -381,7 +381,7 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
             Size = _originalSize = GetFeatureTextHeight(textFeature);
             _isTextDirty = _isJustificationDirty = _isAngleDirty = _isSizeDirty = false;
 
-            _isSetUp = false;
+            _isSettingUp = false;
         }
 
         /// <summary>
@@ -429,12 +429,12 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
         }
 
         /// <summary>
-        /// Writes originals back to the graphic only for fields that were changed; _isSetUp keeps
+        /// Writes originals back to the graphic only for fields that were changed; _isSettingUp keeps
         /// the setters from re-marking them dirty.
         /// </summary>
         private void ResetTextAttributes()
         {
-            _isSetUp = true;
+            _isSettingUp = true;
 
             // Throws if nothing is selected; every caller checks SelectedFeature first.
             var editedGraphic = SelectedFeature.GetUnderlyingEsriGraphic();
@@ -463,7 +463,7 @@ namespace Welnevel.Ted.Editor.Widgets.TextEditor
                 editedGraphic.Attributes[_projectManager.CurrentProject.Configuration.TextPointJustificationFieldName] = (int)_originalJustification;
             }
 
-            _isSetUp = false;
+            _isSettingUp = false;
             _isTextDirty = _isAngleDirty = _isSizeDirty = _isJustificationDirty = false;
         }
 

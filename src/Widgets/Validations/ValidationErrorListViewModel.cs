@@ -722,10 +722,10 @@ namespace Welnevel.Ted.Editor.Widgets.Validations
             if (!errorModel.HasErroredFeature)
                 return;
 
-            var selectableLayers = _projectManager.CurrentProject.Layers.OfType<TedFeatureLayer>();
-            foreach (var selectableLayer in selectableLayers)
+            var featureLayers = _projectManager.CurrentProject.Layers.OfType<TedFeatureLayer>();
+            foreach (var featureLayer in featureLayers)
             {
-                selectableLayer.ClearSelection();
+                featureLayer.ClearSelection();
             }
 
             var tedLayer = (TedFeatureLayer)errorModel.TocLayer.TedLayer;

@@ -154,7 +154,7 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping.Calculators
                 return featureMinimalDistance;
             }
 
-            Point screenPoint = new Point(position.X, position.Y);
+            Point cursorPoint = new Point(position.X, position.Y);
 
             for (int i = 0; i < ring.Count - 1; i++)
             {
@@ -208,9 +208,9 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping.Calculators
                 // The sign of the line equation at the cursor picks which side of the line it lies
                 // on, and so whether to add or subtract the perpendicular offset to reach the foot
                 // point.
-                Point intersectionPoint = (screenPoint.X * lineCoeficients.Item1 + screenPoint.Y * lineCoeficients.Item2 - lineCoeficients.Item3) < 0 ?
-                    Point.Add(screenPoint, stretchedLineVector) :
-                    Point.Subtract(screenPoint, stretchedLineVector);
+                Point intersectionPoint = (cursorPoint.X * lineCoeficients.Item1 + cursorPoint.Y * lineCoeficients.Item2 - lineCoeficients.Item3) < 0 ?
+                    Point.Add(cursorPoint, stretchedLineVector) :
+                    Point.Subtract(cursorPoint, stretchedLineVector);
 
                 MapPoint snappedPoint = new MapPoint(intersectionPoint.X, intersectionPoint.Y);
                 MapPoint snappedVertex;
@@ -288,7 +288,7 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping.Calculators
             }
 
             double? featureMinimalDistance = null;
-            Point screenPoint = new Point(position.X, position.Y);
+            Point cursorPoint = new Point(position.X, position.Y);
             // Only the outer ring of the rectangle is walked; consecutive points form the edges.
             PointCollection candidateRing = boundingRectangle.Rings[0];
 
@@ -313,9 +313,9 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping.Calculators
                 normalizedFlippedLineVector.Normalize();
                 Vector stretchedLineVector = normalizedFlippedLineVector * distanceFromPointToLine;
 
-                Point intersectionPoint = (screenPoint.X * lineCoeficients.Item1 + screenPoint.Y * lineCoeficients.Item2 - lineCoeficients.Item3 < 0) ?
-                    Point.Add(screenPoint, stretchedLineVector) :
-                    Point.Subtract(screenPoint, stretchedLineVector);
+                Point intersectionPoint = (cursorPoint.X * lineCoeficients.Item1 + cursorPoint.Y * lineCoeficients.Item2 - lineCoeficients.Item3 < 0) ?
+                    Point.Add(cursorPoint, stretchedLineVector) :
+                    Point.Subtract(cursorPoint, stretchedLineVector);
 
                 MapPoint snappedPoint = new MapPoint(intersectionPoint.X, intersectionPoint.Y);
                 MapPoint snappedVertex;

@@ -43,9 +43,9 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping.Calculators
 
             var candidateFeatures = new List<TedFeature>();
 
-            foreach (var pointLayer in textLayersForSnap)
+            foreach (var textLayer in textLayersForSnap)
             {
-                var layerCandidateFeatures = pointLayer.Features.Cast<TedTextFeature>()
+                var layerCandidateFeatures = textLayer.Features.Cast<TedTextFeature>()
                     .Where(x => !x.IsDeleted && snapEnvelope.Intersects(x.BoundingRectangle.Extent));
 
                 candidateFeatures.AddRange(layerCandidateFeatures);

@@ -154,8 +154,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Editors
         return false;
       }
 
-      // This counts features outside the edit area, not what remains after deletions.
-      var totalAfterDeletedCount = 0;
+      var outsideEditAreaCount = 0;
       totalCount = features.Values.SelectMany(x => x).Count();
       // Filter out outside edit area features
       if (CurrentProject.EditArea != null)
@@ -165,12 +164,12 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Editors
           foreach (var feature in list.Where(x => !IsFeatureInsideEditArea(x)).ToList())
           {
             list.Remove(feature);
-            totalAfterDeletedCount++;
+            outsideEditAreaCount++;
           }
         }
         // Every remaining feature lies outside the edit area; answering Yes only shows the edit
         // area, and the paste is cancelled either way.
-        if (totalAfterDeletedCount == totalCount)
+        if (outsideEditAreaCount == totalCount)
         {
           // Geometries are set outside of edit area
           if (_messageBoxServiceFactory().Show(Messages.M116, Messages.AttentionExclamation,
@@ -184,7 +183,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Editors
 
       // The partial skips are only reported here; the paste still goes ahead with the remaining
       // features.
-      if (deletedCount > 0 && totalAfterDeletedCount > 0)
+      if (deletedCount > 0 && outsideEditAreaCount > 0)
       {
         _messageBoxServiceFactory().ShowWarning(Messages.M118);
       }
@@ -192,7 +191,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Editors
       {
         _messageBoxServiceFactory().ShowWarning(Messages.M021);
       }
-      else if (totalAfterDeletedCount > 0)
+      else if (outsideEditAreaCount > 0)
       {
         _messageBoxServiceFactory().ShowWarning(Messages.M117);
       }
