@@ -929,7 +929,7 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 					MinimumValue = -2147483648,
 					MaximumValue = 2147483647,
 					Symbol = GetDeletedFeaturesSymbol(symbol, hideDeletedFeatures),
-					Label = "DELETED",
+					Label = LegendItemViewModel.DeletedFeaturesLegendItemLabel,
 				});
 
 				// Useful in case DELETOR has unexpected value

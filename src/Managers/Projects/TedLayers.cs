@@ -229,7 +229,7 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 				return new ArcGISLocalFeatureLayer();
 			}
 
-			FeatureLayer layer = new ArcGISLocalFeatureLayer((LocalFeatureService)mpkProjectLayer.FeatureService, mpkProjectLayer.FeatureClassName)
+			return new ArcGISLocalFeatureLayer((LocalFeatureService)mpkProjectLayer.FeatureService, mpkProjectLayer.FeatureClassName)
 			{
 				Editable = mpkProjectLayer.IsEditable,
 				AutoSave = false,
@@ -239,7 +239,6 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 				SelectionColor = new SolidColorBrush(UserPreferences.UserSymbolSettings.SelectionColor),
 				Where = (featureTypeCode != 0 ? $"{featureTypeCodeFieldName}={featureTypeCode}" : null)
 			};
-			return (ArcGISLocalFeatureLayer)layer;
 		}
 
 		private static Layer CreateServiceLayer(ProjectLayerMapServiceDTO projectLayer)

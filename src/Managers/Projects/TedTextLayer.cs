@@ -42,8 +42,8 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 
         static TedTextLayer()
         {
-            DpiX = (int)Utils.GetDpiX();
-            DpiY = (int)Utils.GetDpiY();
+            DpiX = Utils.GetDpiX();
+            DpiY = Utils.GetDpiY();
             TextFont = new FontFamily("Arial");
         }
 

@@ -644,7 +644,7 @@ namespace Welnevel.Ted.Editor.Managers.Projects
             foreach (var item in legendInfo.LegendItemInfos ?? new List<LegendItemInfo>())
             {
                 // Entries labelled exactly "DELETED" are kept out of the legend.
-                if (item.Label == "DELETED")
+                if (item.Label == LegendItemViewModel.DeletedFeaturesLegendItemLabel)
                     continue;
 
                 legendItems.Add(new LegendSymbolViewModel(this)

@@ -35,11 +35,9 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Editors.Base {
         /// </summary>
         protected void CompleteEdit(IDictionary<TedFeatureLayer, IEnumerable<KeyValuePair<Geometry, IDictionary<string, object>>>> createdFeatures, IEnumerable<TedFeature> deletedFeatures) {
             var changes = new List<EditingChange>();
-            var createChanges = new List<EditingChange>(createdFeatures.SelectMany(x => x.Value).Count());
             createdFeatures.ForEach(kvp => {
                 var result = kvp.Value.Select(featureDefinition => EditingChange.GetCreateEditingTuple(featureDefinition.Key, featureDefinition.Value, kvp.Key, false)).ToList();
                 changes.AddRange(result);
-                createChanges.AddRange(result);
             });
 
             deletedFeatures.ForEach(feature => changes.Add(EditingChange.GetDeleteEditingTuple(feature)));
