@@ -163,7 +163,7 @@ namespace Welnevel.Ted.Editor.Controls.Buttons
 
         public Object CommandParameter
         {
-            get { return (Object)GetValue(CommandParameterProperty); }
+            get { return GetValue(CommandParameterProperty); }
             set { SetValue(CommandParameterProperty, value); }
         }
 
@@ -174,7 +174,7 @@ namespace Welnevel.Ted.Editor.Controls.Buttons
 
         protected void OnCommandParameterChanged(DependencyPropertyChangedEventArgs e)
         {
-            Btn.CommandParameter = (Object)e.NewValue;
+            Btn.CommandParameter = e.NewValue;
         }
 
 

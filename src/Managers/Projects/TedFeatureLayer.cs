@@ -926,8 +926,8 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 				// Integer min and max value
 				newClassRenderer.Classes.Add(new ClassBreakInfo
 				{
-					MinimumValue = -2147483648,
-					MaximumValue = 2147483647,
+					MinimumValue = int.MinValue,
+					MaximumValue = int.MaxValue,
 					Symbol = GetDeletedFeaturesSymbol(symbol, hideDeletedFeatures),
 					Label = LegendItemViewModel.DeletedFeaturesLegendItemLabel,
 				});

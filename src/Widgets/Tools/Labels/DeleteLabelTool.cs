@@ -80,7 +80,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Labels
             // Shows a ban cursor over locked labels; with no snapped feature the normal delete
             // cursor stays.
             MapControl.Map.Cursor = (e.Feature == null || !e.Feature.IsLocked)
-                ? (Cursor)CustomCursors.CrossMinus
+                ? CustomCursors.CrossMinus
                 : CustomCursors.CrossBan;
         }
 
