@@ -14,13 +14,13 @@ namespace Welnevel.Ted.Editor
         /// A null view model selects the About template and a SettingsViewModel selects the
         /// Settings one. Any other type gets null.
         /// </summary>
-        public override DataTemplate SelectTemplate(object customSymbolViewModel, DependencyObject container)
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            if (customSymbolViewModel == null)
+            if (item == null)
             {
                 return AboutTemplate;
             }
-            else if (customSymbolViewModel is SettingsViewModel)
+            else if (item is SettingsViewModel)
             {
                 return SettingsTemplate;
             }

@@ -178,7 +178,7 @@ namespace Welnevel.Ted.Editor.Helpers
         /// <returns>Extent covering all given features.</returns>
         public static Envelope GetExtent(this IList<Graphic> features)
         {
-            return (from ESRI.ArcGIS.Client.Graphic feature in features select feature.Geometry).ToList().GetExtent();
+            return (from feature in features select feature.Geometry).ToList().GetExtent();
         }
 
         /// <summary>
@@ -526,13 +526,13 @@ namespace Welnevel.Ted.Editor.Helpers
             Tuple<double, double, double> lineEquation1 = GeometryUtils.GetLineEquationCoeficients(segment1.Item1.X, segment1.Item1.Y, segment1.Item2.X, segment1.Item2.Y);
             Tuple<double, double, double> lineEquation2 = GeometryUtils.GetLineEquationCoeficients(segment2.Item1.X, segment2.Item1.Y, segment2.Item2.X, segment2.Item2.Y);
 
-            bool doesPoint1And2LieOnBothSidesOfTheSecondLineEquation = DoesPointsLieOnBothSidesOfTheLine(lineEquation1, new[] { new MapPoint(segment2.Item1.X, segment2.Item1.Y), new MapPoint(segment2.Item2.X, segment2.Item2.Y) });
-            bool doesPoint3And4LieOnBothSidesOfTheFirstLineEquation = DoesPointsLieOnBothSidesOfTheLine(lineEquation2, new[] { new MapPoint(segment1.Item1.X, segment1.Item1.Y), new MapPoint(segment1.Item2.X, segment1.Item2.Y) });
+            bool segment2StraddlesLine1 = DoesPointsLieOnBothSidesOfTheLine(lineEquation1, new[] { new MapPoint(segment2.Item1.X, segment2.Item1.Y), new MapPoint(segment2.Item2.X, segment2.Item2.Y) });
+            bool segment1StraddlesLine2 = DoesPointsLieOnBothSidesOfTheLine(lineEquation2, new[] { new MapPoint(segment1.Item1.X, segment1.Item1.Y), new MapPoint(segment1.Item2.X, segment1.Item2.Y) });
 
             // Strict crossing test: each segment's endpoints must lie strictly on opposite sides
             // of the other's line. Touching at an endpoint, or collinear overlap, counts as not
             // intersecting.
-            return doesPoint1And2LieOnBothSidesOfTheSecondLineEquation & doesPoint3And4LieOnBothSidesOfTheFirstLineEquation;
+            return segment2StraddlesLine1 & segment1StraddlesLine2;
         }
 
         /// <summary>

@@ -695,11 +695,11 @@ namespace Welnevel.Ted.Editor.Managers.Projects
             {
                 foreach (var layerOrGroup in _items)
                 {
-                    var childTao = layerOrGroup as TocLayerViewModel;
+                    var childLayer = layerOrGroup as TocLayerViewModel;
                     var childGroup = layerOrGroup as TocGroupViewModel;
 
-                    if (childTao != null)
-                        childTao.IsVisible = IsVisible.Value;
+                    if (childLayer != null)
+                        childLayer.IsVisible = IsVisible.Value;
                     else if (childGroup != null)
                         childGroup.IsVisible = IsVisible.Value;
                 }

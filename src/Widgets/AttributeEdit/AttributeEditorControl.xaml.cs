@@ -27,8 +27,8 @@ namespace Welnevel.Ted.Editor.Widgets.AttributeEdit
             }
 
             // Assumes every grid row is an AttributeEditGridModel; any other row type throws here.
-            var grid = (AttributeEditGridModel)e.Row;
-            e.Cancel = !IsAttributeEditable(grid);
+            var attribute = (AttributeEditGridModel)e.Row;
+            e.Cancel = !IsAttributeEditable(attribute);
         }
 
         private void GridViewBase_OnCellValueChanging(object sender, CellValueChangedEventArgs e)

@@ -814,7 +814,7 @@ namespace Welnevel.Ted.Editor.Widgets.AttributeTable
         /// </summary>
         private void ShowMassAttributeEdit(AttributeTableFeatureModel featureModel) 
         {
-            var attributeEditorViewModel = new MassAttributeEditViewModel(featureModel.GetFeature(), _projectManager.CurrentProject.Configuration);
+            var massAttributeEditViewModel = new MassAttributeEditViewModel(featureModel.GetFeature(), _projectManager.CurrentProject.Configuration);
             var okCommand = new UICommand
             {
                 Id = MessageBoxResult.OK,
@@ -822,17 +822,17 @@ namespace Welnevel.Ted.Editor.Widgets.AttributeTable
                 IsCancel = false,
                 IsDefault = false,
                 Command = new DelegateCommand<CancelEventArgs>(
-                    x => { }, x => { return attributeEditorViewModel.AnyAttributeSelected; })
+                    x => { }, x => { return massAttributeEditViewModel.AnyAttributeSelected; })
             };
             var cancelCommand = new UICommand { Id = MessageBoxResult.Cancel, Caption = Messages.Cancel, IsCancel = true, IsDefault = true };
             // Cancel is listed first and is the default button, so pressing Enter does not apply a
             // bulk change.
-            var result = GetService<IDialogService>().ShowDialog(new[] { cancelCommand, okCommand }, Messages.MassAttributeEdit, attributeEditorViewModel);
+            var result = GetService<IDialogService>().ShowDialog(new[] { cancelCommand, okCommand }, Messages.MassAttributeEdit, massAttributeEditViewModel);
             if (result == okCommand)
             {
-                var newAttributeValues = attributeEditorViewModel.Attributes.Where(a => a.IsSelected)
+                var newAttributeValues = massAttributeEditViewModel.Attributes.Where(a => a.IsSelected)
                                                                  .ToDictionary(a => a.AttributeName, b => b.AttributeValue);
-                var features = attributeEditorViewModel.Feature.Layer.SelectedFeatures.Where(f => !f.IsLocked && !f.IsDeleted);
+                var features = massAttributeEditViewModel.Feature.Layer.SelectedFeatures.Where(f => !f.IsLocked && !f.IsDeleted);
                 _parentViewModel.ChangeAttributes(features, newAttributeValues);
             }
         }

@@ -268,10 +268,10 @@ namespace Welnevel.Ted.Editor.Widgets.Info
                 layer.ClearSelection();
             }
 
-            var tocLayer = (TedFeatureLayer)featureInfo.TocLayer.TedLayer;
+            var featureLayer = (TedFeatureLayer)featureInfo.TocLayer.TedLayer;
             // Selects by the id attribute read from the feature, the same field FeatureInfo used
             // for its id.
-            tocLayer.SelectFeaturesByObjectId(new[] { featureInfo.Feature.Attributes[tocLayer.LayerInfo.ObjectIdField] });
+            featureLayer.SelectFeaturesByObjectId(new[] { featureInfo.Feature.Attributes[featureLayer.LayerInfo.ObjectIdField] });
         }
 
         private void UndeleteFeature(FeatureInfo featureInfo)

@@ -22,13 +22,13 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
         protected override void ActivateCore(bool useSnapping)
         {
             DrawMap.Cursor = CustomCursors.Cross;
-            DrawMap.MouseClick += MyMap_MouseClick;
+            DrawMap.MouseClick += Map_MouseClick;
         }
 
         protected override void DeactivateCore()
         {
             DrawMap.Cursor = Cursors.Arrow;
-            DrawMap.MouseClick -= MyMap_MouseClick;
+            DrawMap.MouseClick -= Map_MouseClick;
         }
 
         protected override void ValidateDrawSymbol(Symbol symbol)
@@ -40,7 +40,7 @@ namespace Welnevel.Ted.Editor.Widgets.Sketching
             }
         }
 
-        private async void MyMap_MouseClick(object sender, ESRI.ArcGIS.Client.Map.MouseEventArgs e)
+        private async void Map_MouseClick(object sender, ESRI.ArcGIS.Client.Map.MouseEventArgs e)
         {
             try
             {

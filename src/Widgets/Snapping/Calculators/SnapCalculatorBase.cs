@@ -214,12 +214,12 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping.Calculators
             maxx = maxx <= Map.ActualWidth ? maxx : Map.ActualWidth;
             maxy = maxy <= Map.ActualHeight ? maxy : Map.ActualHeight;
 
-            // Screen Y grows downward, so the screen minimum maps to the bottom of the envelope;
-            // the corner names follow that.
-            MapPoint bottomRight = Map.ScreenToMap(new Point(minx, miny));
-            MapPoint topLeft = Map.ScreenToMap(new Point(maxx, maxy));
+            // Screen Y grows downward, so the screen minimum maps to the top left of the
+            // envelope.
+            MapPoint topLeft = Map.ScreenToMap(new Point(minx, miny));
+            MapPoint bottomRight = Map.ScreenToMap(new Point(maxx, maxy));
 
-            return new Envelope(bottomRight, topLeft);
+            return new Envelope(topLeft, bottomRight);
         }
 
         protected Envelope GetSnapEnvelope(MapPoint position, double buffer)
@@ -240,10 +240,10 @@ namespace Welnevel.Ted.Editor.Widgets.Snapping.Calculators
             double maxx = position.X + buffer;
             double maxy = position.Y + buffer;
 
-            var bottomRight = new MapPoint(minx, miny);
-            var topLeft = new MapPoint(maxx, maxy);
+            var bottomLeft = new MapPoint(minx, miny);
+            var topRight = new MapPoint(maxx, maxy);
 
-            return new Envelope(bottomRight, topLeft);
+            return new Envelope(bottomLeft, topRight);
         }
 
 	    /// <summary>

@@ -230,11 +230,11 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
 
             foreach (var intersectingSegment in intersectingSegments)
             {
-                var x = await SplitPolylinesBySegment(polylinesResult, intersectingSegment, doNotSplitBySameSegments, supressDialogs);
+                var splitPolylines = await SplitPolylinesBySegment(polylinesResult, intersectingSegment, doNotSplitBySameSegments, supressDialogs);
                 // Cleared only after the await returns, since the call reads this list while it
                 // runs.
                 polylinesResult.Clear();
-                polylinesResult.AddRange(x);
+                polylinesResult.AddRange(splitPolylines);
             }
 
             return polylinesResult;

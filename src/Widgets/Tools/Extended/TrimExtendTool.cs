@@ -192,14 +192,14 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
             // When the cutting feature and the target are the same feature, only one update is
             // produced. The vertex is inserted into the already trimmed geometry, so the second
             // change does not overwrite the first.
-            var isSameLayer = featureToCut.Equals(_cutingFeature);
+            var isSameFeature = featureToCut.Equals(_cutingFeature);
 
             var editingChanges = new List<EditingChange>();
             // The new vertex is added to the cutting feature only when its layer is editable. The
             // target is still updated either way.
             if (_cutingFeature.Layer.Editable)
             {
-                var geometry = isSameLayer ? trimExtendResult : _cutingFeature.Geometry;
+                var geometry = isSameFeature ? trimExtendResult : _cutingFeature.Geometry;
                 var cuttedGeometry = InsertVertexToGeometry(geometry, intersectionVertex);
 
                 // A null result means no segment of the cutting geometry was found for the vertex,
@@ -210,7 +210,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Extended
                 }
             }
 
-            if (!isSameLayer)
+            if (!isSameFeature)
             {
                 editingChanges.Add(EditingChange.GetUpdateEditingTuple(featureToCut, trimExtendResult));
             }

@@ -102,7 +102,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
         /// <summary>
         /// The vertices of the line that carry a height, with that height; null when none does.
         /// </summary>
-        private IList<KeyValuePair<MapPoint, double>> GetController(PolylineViewModel polyline)
+        private IList<KeyValuePair<MapPoint, double>> GetControlVertexHeights(PolylineViewModel polyline)
         {
             var controlVertices = polyline.Polyline.Paths.SelectMany(x => x).Where(x => !double.IsNaN(x.Z))
                 .Select(x => new KeyValuePair<MapPoint, double>(x, x.Z)).ToList();
@@ -121,10 +121,10 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
             {
                 // Only reference points in the layer's own WKID are compared. A layer with none of
                 // them is skipped entirely.
-                var layerHeights = referencePointsAndHeights.Keys.Where(layerHeight =>
-                    layerHeight.SpatialReference.Wkid == layer.TedData.SpatialReference.Wkid).ToList();
+                var layerReferencePoints = referencePointsAndHeights.Keys.Where(referencePoint =>
+                    referencePoint.SpatialReference.Wkid == layer.TedData.SpatialReference.Wkid).ToList();
 
-                if (!layerHeights.Any())
+                if (!layerReferencePoints.Any())
                 {
                     continue;
                 }
@@ -135,7 +135,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
                 {
                     var newVertices = new List<MapPoint>();
 
-                    var controlVerticesHeights = GetController((PolylineViewModel)feature);
+                    var controlVerticesHeights = GetControlVertexHeights((PolylineViewModel)feature);
 
                     // A feature with no control vertex heights yields nothing, not even its
                     // unchanged geometry.
@@ -146,26 +146,26 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
 
                     foreach (var controlVertexHeights in controlVerticesHeights)
                     {
-                        var referencePoint = controlVertexHeights.Key;
+                        var controlVertex = controlVertexHeights.Key;
                         // A reference point matches when X and Y are both within 0.01 map units,
                         // e.g. a vertex at (100.004, 50.0) matches (100.0, 50.0).
-                        var mapPoints = layerHeights.Where(v =>
-                            Math.Abs(v.X - referencePoint.X) < 0.01 && Math.Abs(v.Y - referencePoint.Y) < 0.01).ToArray();
-                        for (int i = 0; i < mapPoints.Length; i++)
+                        var matchingReferencePoints = layerReferencePoints.Where(v =>
+                            Math.Abs(v.X - controlVertex.X) < 0.01 && Math.Abs(v.Y - controlVertex.Y) < 0.01).ToArray();
+                        for (int i = 0; i < matchingReferencePoints.Length; i++)
                         {
                             // Only the first height of the reference set is compared, against the
                             // Z of the control vertex at this point.
                             var containsSameHeight =
-                                Math.Abs(controlVertexHeights.Value - referencePointsAndHeights[mapPoints[i]].First()) <
+                                Math.Abs(controlVertexHeights.Value - referencePointsAndHeights[matchingReferencePoints[i]].First()) <
                                 0.01;
 
                             if (!containsSameHeight)
                             {
                                 // Every height of the reference point becomes a candidate vertex,
                                 // so two survey heights at one position give two candidates.
-                                foreach (var height in referencePointsAndHeights[mapPoints[i]])
+                                foreach (var height in referencePointsAndHeights[matchingReferencePoints[i]])
                                 {
-                                    newVertices.Add(new MapPoint(referencePoint.X, referencePoint.Y, height, referencePoint.SpatialReference));
+                                    newVertices.Add(new MapPoint(controlVertex.X, controlVertex.Y, height, controlVertex.SpatialReference));
                                 }
                             }
                         }
@@ -174,7 +174,7 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
                     var geometry = (Polyline)feature.Geometry.Clone();
                     if (newVertices.Count > 0)
                     {
-                        var tests = layerHeights.Concat(newVertices).ToList();
+                        var heightCandidates = layerReferencePoints.Concat(newVertices).ToList();
 
                         foreach (var path in geometry.Paths)
                         {
@@ -186,13 +186,13 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.LocalValidations
 
                             foreach (var incidentVertex in incidentVertices)
                             {
-                                var possibleHeightValues = tests.Where(v =>
+                                var possibleHeightValues = heightCandidates.Where(v =>
                                     Math.Abs(v.X - incidentVertex.X) < 0.01 && Math.Abs(v.Y - incidentVertex.Y) < 0.01).ToList();
                                 
                                 var index = path.ToList().FindIndex(v => Math.Abs(v.X - incidentVertex.X) < 0.01 && Math.Abs(v.Y - incidentVertex.Y) < 0.01);
 
-                                // The reference positions in tests carry no height, so they never
-                                // count as a matching height.
+                                // The reference positions in heightCandidates carry no height, so
+                                // they never count as a matching height.
                                 if (index >= 0 &&
                                     !possibleHeightValues.Select(x => x.Z).Contains(path[index].Z) &&
                                     possibleHeightValues.Select(x => x.Z)

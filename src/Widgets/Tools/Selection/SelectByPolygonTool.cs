@@ -63,9 +63,9 @@ namespace Welnevel.Ted.Editor.Widgets.Tools.Selection
             // never removes.
             if (!Keyboard.IsKeyDown(Key.LeftShift) && !Keyboard.IsKeyDown(Key.RightShift))
             {
-                foreach (var editableLayer in CurrentProject.SelectableLayers)
+                foreach (var selectableLayer in CurrentProject.SelectableLayers)
                 {
-                    editableLayer.ClearSelection();
+                    selectableLayer.ClearSelection();
                 }
             }
 
