@@ -71,6 +71,11 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 		private readonly List<TedFeature> _pendingHardDeletes = new List<TedFeature>();
 		private readonly List<TedFeature> _pendingAdds = new List<TedFeature>();
 
+		// What the save in flight sends; EndSaveEdits applies only these, so adds and hard deletes
+		// made meanwhile stay pending for the next save.
+		private List<TedFeature> _savingAdds = new List<TedFeature>();
+		private List<TedFeature> _savingHardDeletes = new List<TedFeature>();
+
 		#endregion
 
 		#region Public members
@@ -323,8 +328,9 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 			}
 
 			// Added and hard-deleted graphics reach the ESRI layer only here, not in AddFeature or
-			// DeleteFeature, so Features and FeaturesCount leave them out until the save ends.
-			var addedFeatures = _pendingAdds.Select(x => x.GetUnderlyingEsriGraphic()).ToList();
+			// DeleteFeature, so Features and FeaturesCount leave them out until the save ends. Graphics
+			// that a failed save left in the layer are not added again.
+			var addedFeatures = _pendingAdds.Select(x => x.GetUnderlyingEsriGraphic()).Where(x => !_featureLayer.Graphics.Contains(x)).ToList();
 			_featureLayer.Graphics.AddRange(addedFeatures);
 
 			var hardDeletedFeatures = _pendingHardDeletes.Select(x => x.GetUnderlyingEsriGraphic()).ToList();
@@ -345,6 +351,8 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 				// Set before the save starts so that a SaveEdits call made meanwhile waits in the
 				// loop above until one of the save handlers clears it.
 				_hasPendingSave = true;
+				_savingAdds = _pendingAdds.ToList();
+				_savingHardDeletes = _pendingHardDeletes.ToList();
 				_featureLayer.SaveEdits();
 			}
 		}
@@ -548,9 +556,9 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 		{
 			// The lists are applied only once the save has ended, so Features keeps matching the
 			// graphics held by the service layer.
-			_internalFeatures.AddRange(_pendingAdds);
+			_internalFeatures.AddRange(_savingAdds);
 
-			foreach (var feature in _pendingHardDeletes)
+			foreach (var feature in _savingHardDeletes)
 			{
 				_internalFeatures.Remove(feature);
 			}
@@ -558,12 +566,12 @@ namespace Welnevel.Ted.Editor.Managers.Projects
 			IsEmpty = !_featureLayer.Graphics.Any(x => !x.Attributes.ContainsKey(DeletorFieldName) || x.Attributes[DeletorFieldName] == null);
 
 			// Soft and hard deletes go out together as the old features, and Union drops a feature
-			// found in both lists. The lists are read before they are cleared below.
-			FireFeaturesChangedEvent(_pendingDeletes.Union(_pendingHardDeletes), _pendingAdds);
-			_pendingAdds.Clear();
+			// found in both lists. The lists are read before the saved entries are taken off below.
+			FireFeaturesChangedEvent(_pendingDeletes.Union(_savingHardDeletes), _savingAdds);
+			_pendingAdds.RemoveAll(_savingAdds.Contains);
 			_pendingDeletes.Clear();
-			_pendingHardDeletes.Clear();
-			// Released last, so a SaveEdits waiting in its loop sees empty pending lists.
+			_pendingHardDeletes.RemoveAll(_savingHardDeletes.Contains);
+			// Released last, so a SaveEdits waiting in its loop sees only what is still unsaved.
 			_hasPendingSave = false;
 		}
 
